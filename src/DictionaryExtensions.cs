@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+public static class DictionaryExtensions
+{
+    /// <summary>
+    /// Returns false when the key is missing; a null stored value throws, because Equals is called
+    /// on the value passed in.
+    /// </summary>
+    public static bool ContainsKeyValuePair<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key, TValue value)
+    {
+        TValue _componentValue;
+        return dictionary.TryGetValue(key, out _componentValue) && value.Equals(_componentValue);
+    }
+}
