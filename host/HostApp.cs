@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using Photon.Pun;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -16,10 +17,13 @@ namespace Host
         public static DebugChannelSO DebugChannel;
         public static GameObject RecordRow;
 
+        /// <summary>Set by a refusal (a `!` line): the command runs no frame.</summary>
+        private static bool s_refused;
+
         /// <summary>When set (the program, not the tests), `wait` runs frames no faster than real time, as a player does.</summary>
         public static bool RealTime;
 
-        /// <summary>The build list (scope.md's order): path and builder.</summary>
+        /// <summary>The build list, in build index order: path and builder.</summary>
         public static readonly (string path, Action build)[] Scenes =
         {
             ("Assets/Scenes/Main Menu.unity", MainMenu.Build),
@@ -77,6 +81,7 @@ namespace Host
             string[] words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0) return true;
             string rest = words.Length > 1 ? words[1].Trim() : "";
+            s_refused = false;
             switch (words[0])
             {
                 case "scene":
@@ -113,6 +118,12 @@ namespace Host
                     else if (!RealTime) Engine.Run(seconds);
                     else Wait(seconds);
                     return !Engine.QuitRequested;
+                case "mouse":
+                    string[] moves = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    if (moves.Length != 2 || !float.TryParse(moves[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float dx)
+                        || !float.TryParse(moves[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float dy)) Say("mouse takes DX and DY.");
+                    else Input.MoveMouse(dx, dy);
+                    break;
                 case "peer":
                     PeerCommand(rest);
                     break;
@@ -126,7 +137,7 @@ namespace Host
                     Say("Unknown command: " + words[0]);
                     return true;
             }
-            Engine.Step();
+            if (!s_refused) Engine.Step();
             return !Engine.QuitRequested;
         }
 
@@ -141,25 +152,66 @@ namespace Host
             }
         }
 
-        /// <summary>`peer join NAME [spectator]`, `peer racer NAME`, `peer leave NAME`: another client in the current room.</summary>
+        /// <summary>`peer join NAME [spectator]`, `peer racer NAME`, `peer rpc NAME METHOD [ARGS]`, `peer leave NAME`: another client in the current room.</summary>
         private static void PeerCommand(string rest)
         {
             string[] words = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             Photon.Pun.Peer peer = words.Length > 1 ? Photon.Pun.Peer.Find(words[1]) : null;
-            if (words.Length < 2) Say("peer takes join, racer or leave and a name.");
+            TrackManagerScript manager = UnityEngine.Object.FindObjectOfType<TrackManagerScript>();
+            if (words.Length < 2) Say("peer takes join, racer, rpc or leave and a name.");
             else if (!Photon.Pun.PhotonNetwork.InRoom) Say("Not in a room.");
-            else if (words[0] == "join") Photon.Pun.Peer.Join(words[1], words.Length > 2 && words[2] == "spectator");
+            else if (words[0] == "join")
+            {
+                try { Photon.Pun.Peer.Join(words[1], words.Length > 2 && words[2] == "spectator"); }
+                catch (InvalidOperationException e) { Say(e.Message); }
+            }
             else if (peer == null) Say("No peer named " + words[1] + ".");
             else if (words[0] == "leave") peer.Leave();
             else if (words[0] == "racer")
             {
-                TrackManagerScript manager = UnityEngine.Object.FindObjectOfType<TrackManagerScript>();
-                peer.Instantiate("New Racer", manager.racerSpots.GetChild(peer.Player.ActorNumber - 1).position, manager.trackStart.rotation);
+                if (manager == null || peer.Player.ActorNumber > manager.racerSpots.childCount) Say("No racer spot for " + peer.Name + " here.");
+                else peer.Instantiate("New Racer", manager.racerSpots.GetChild(peer.Player.ActorNumber - 1).position, manager.trackStart.rotation);
             }
-            else Say("peer takes join, racer or leave.");
+            else if (words[0] == "rpc" && words.Length > 2) PeerRpc(peer, words[2], words.Skip(3).ToArray());
+            else Say("peer takes join, racer, rpc or leave.");
         }
 
-        private static void Say(string message) { Console.WriteLine("! " + message); }
+        /// <summary>METHOD sent to all as the peer: on its own object that has that [PunRPC] method, else on the scene's view
+        /// that has it, with the arguments parsed to the method's parameter types.</summary>
+        private static void PeerRpc(Photon.Pun.Peer peer, string method, string[] args)
+        {
+            PhotonView[] views = UnityEngine.Object.FindObjectsOfType<PhotonView>();
+            foreach (PhotonView view in views.Where(v => v.Owner == peer.Player).Concat(views.Where(v => v.IsRoomView)))
+            {
+                System.Reflection.MethodInfo rpc = view.GetComponents<MonoBehaviour>()
+                    .Select(c => c.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+                    .FirstOrDefault(m => m != null && m.IsDefined(typeof(PunRPCAttribute), true));
+                if (rpc == null) continue;
+                System.Reflection.ParameterInfo[] parameters = rpc.GetParameters().Where(p => p.ParameterType != typeof(PhotonMessageInfo)).ToArray();
+                if (parameters.Length != args.Length)
+                {
+                    Say(method + " takes " + parameters.Length + " arguments.");
+                    return;
+                }
+                try
+                {
+                    object[] values = parameters.Select((p, i) => Convert.ChangeType(args[i], p.ParameterType, CultureInfo.InvariantCulture)).ToArray();
+                    peer.RPC(view, method, RpcTarget.All, values);
+                }
+                catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException)
+                {
+                    Say(method + " takes " + string.Join(", ", parameters.Select(p => p.ParameterType.Name)) + ".");
+                }
+                return;
+            }
+            Say("No view of " + peer.Name + " or of the scene has an RPC named " + method + ".");
+        }
+
+        private static void Say(string message)
+        {
+            Console.WriteLine("! " + message);
+            s_refused = true;
+        }
 
         /// <summary>The first active object of that name holding a T.</summary>
         public static T Find<T>(string name) where T : Component

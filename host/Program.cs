@@ -9,7 +9,7 @@ namespace Host
         {
             HostApp.RealTime = true;
             HostApp.Boot();
-            Console.WriteLine("Main Menu loaded. Commands: scene, click, type, slide, key, hold, release, grid, wait, peer, show, quit.");
+            Console.WriteLine("Main Menu loaded. Commands: scene, click, type, slide, key, hold, release, grid, wait, mouse, peer, show, quit.");
             string line;
             while ((line = Console.ReadLine()) != null)
             {

@@ -176,8 +176,7 @@ namespace Tests
             Assert.Equal("Follow Mode", mode.text);
             Assert.InRange(Vector3.Distance(cam.position, bobRacer.transform.position), 7f, 10f);
             float yaw = cam.eulerAngles.y;
-            Input.MoveMouse(4f, 0f);
-            Do("hold Mouse1");
+            Do("hold Mouse1", "mouse 4 0");
             Assert.Equal("Free Mode", mode.text);
             Assert.Equal(20f, Mathf.DeltaAngle(yaw, cam.eulerAngles.y), 1);
             Do("release Mouse1");

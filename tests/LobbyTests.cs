@@ -151,10 +151,7 @@ namespace Tests
             Assert.Equal(1, Manager.trackVotes[1].tally);
             Assert.Equal("Harbor Circuit", Manager.selectedLevel);
             Assert.Empty(GUILayout.DrawnGrids);
-            Peer pat = Peer.Join("pat"), quin = Peer.Join("quin");
-            pat.RPC(Manager.photonView, "CastVote", RpcTarget.AllBuffered, 0);
-            quin.RPC(Manager.photonView, "CastVote", RpcTarget.AllBuffered, 0);
-            Do("wait 0.1");
+            Do("peer join pat", "peer join quin", "peer rpc pat CastVote 0", "peer rpc quin CastVote 0", "wait 0.1");
             Assert.Equal("Canyon Loop", Manager.selectedLevel);
 
             Boot();
@@ -224,20 +221,19 @@ namespace Tests
             RacerCore theirs = Object.FindObjectsOfType<RacerCore>().Single(r => !r.IsLocal);
             Do("wait 6.5");
 
+            Do("peer rpc pat IncreaseCheckpoint", "wait 0.1");
+            Assert.Equal(2, Mine.PositionInRace);
             Pass(Mine, 2);
             Do("wait 0.1");
             Assert.Equal(1, Mine.PositionInRace);
-            Assert.Equal(2, pat.Received.Count(r => r.Method == "IncreaseCheckpoint"));
-            for (int i = 0; i < 3; i++) pat.RPC(theirs.photonView, "IncreaseCheckpoint", RpcTarget.Others);
-            Do("wait 0.1");
+            Assert.Equal(2, pat.Received.Count(r => r.Method == "IncreaseCheckpoint" && r.Sender == PhotonNetwork.LocalPlayer));
+            Do("peer rpc pat IncreaseCheckpoint", "peer rpc pat IncreaseCheckpoint", "wait 0.1");
             Assert.Equal(2, Mine.PositionInRace);
-            pat.RPC(theirs.photonView, "IncreaseLap", RpcTarget.Others);
-            Do("wait 0.1");
+            Do("peer rpc pat IncreaseLap", "wait 0.1");
             Assert.Equal((1, 0), (theirs.LapsCompleted, theirs.CheckpointsPassed));
             Assert.Equal(2, Mine.PositionInRace);
 
-            pat.RPC(theirs.photonView, "RacerComplete", RpcTarget.Others, theirs.photonView.ViewID);
-            Do("wait 0.1");
+            Do("peer rpc pat RacerComplete 2", "wait 0.1");
             Assert.True(theirs.RaceCompleted);
             Assert.Equal(2, Mine.PositionInRace);
 
@@ -250,7 +246,7 @@ namespace Tests
             Assert.True(Mine.RaceCompleted);
             Assert.Equal("2", HostApp.Find<TMP_Text>("Placement Number").text);
             Assert.Equal("nd", HostApp.Find<TMP_Text>("Placement Supertext").text);
-            Assert.Contains(pat.Received, r => r.Method == "RacerComplete");
+            Assert.Contains(pat.Received, r => r.Method == "RacerComplete" && r.Sender == PhotonNetwork.LocalPlayer);
             PlayFab.ClientModels.GetPlayerStatisticsResult stats = null;
             PlayFab.PlayFabClientAPI.GetPlayerStatistics(new PlayFab.ClientModels.GetPlayerStatisticsRequest(), r => stats = r, null);
             Do("wait 0.1");

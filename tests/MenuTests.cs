@@ -185,16 +185,18 @@ namespace Tests
         }
 
         [Fact]
-        public void J14_OlderErrorLoggerWritesTheSameFile()
+        public void J14_EachScenesLoggerAppendsToTheOneFile()
         {
             BootWithVersionFile(null);
-            UnityEngine.Object.Destroy(GameObject.Find("Game Error Logger"));
-            Do("wait 0.1");
-            ErrorLogger logger = new GameObject("Error Logger").AddComponent<ErrorLogger>();
-            logger.logException = true;
+            Do("scene Canyon Loop", "wait 0.1");
+            Debug.LogError("an error on the track");
+            Do("scene Esports Launcher", "wait 0.1");
+            HostApp.Find<ErrorLogger>("Error Logger").logException = true;
             Do("wait 0.1", "quit");
 
             string log = File.ReadAllText(Path.Combine(Folder, "log.txt"));
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(log, "Welcome to the error log!"));
+            Assert.Contains("an error on the track", log);
             Assert.Contains("testing exception handling", log);
             Assert.Contains("END OF EXECUTION", log);
         }

@@ -198,6 +198,10 @@ namespace Tests
             Vector3 behind = Racer.transform.position + Racer.transform.up * 2f - Racer.transform.forward * 10f;
             Assert.True(Vector3.Distance(cam.position, behind) < 3f);
             Assert.True(Vector3.Angle(cam.forward, Racer.transform.forward) < 30f);
+
+            Do("hold D", "wait 0.9", "release D", "wait 2");
+            Assert.True(Vector3.Angle(Racer.transform.forward, Vector3.right) < 45f);
+            Assert.True(Vector3.Angle(cam.forward, Racer.transform.forward) < 30f);
         }
 
         [Fact]

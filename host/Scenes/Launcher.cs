@@ -49,6 +49,7 @@ namespace Host
 
         public static void BuildLauncher()
         {
+            Obj("Error Logger", null, typeof(ErrorLogger));
             GameObject rotCamera = Obj("Rotating Camera", null, typeof(Camera), typeof(Rotate));
             Launcher launcher = Obj("Launcher", null, typeof(PhotonView)).AddComponent<Launcher>();
             launcher.rotCamera = rotCamera;
@@ -83,6 +84,7 @@ namespace Host
 
         public static void BuildIsland()
         {
+            Obj("Error Logger", null, typeof(ErrorLogger));
             GameObject island = Obj("Game Initializer", null, typeof(PhotonView));
             GameInitializer initializer = island.AddComponent<GameInitializer>();
             Generator assets = initializer.generator = new Generator();

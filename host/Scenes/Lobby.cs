@@ -32,6 +32,8 @@ namespace Host
             for (int s = 0; s < 8; s++) Obj("Spot " + (s + 1), spots).transform.position = new Vector3(-14f + 4f * s, 0.6f, 0f);
 
             Audio();
+            Obj("Game Error Logger", null, typeof(GameErrorLogger));
+            Obj("Photon Debugger", null, typeof(PhotonDebugger));
 
             GameObject managerGo = Obj("Track Manager", null, typeof(PhotonView));
             managerGo.tag = "TrackManager";

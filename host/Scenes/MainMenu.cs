@@ -138,11 +138,11 @@ namespace Host
             Button("Controls Button", mp, "Controls", nav.ControlsButton);
             Button("Credits Button", mp, "Credits", nav.CreditsButton);
             WeekendTournamentDisplay tournament = UI("Tournament Panel", mp).AddComponent<WeekendTournamentDisplay>();
-            tournament.countDownUI = UI("Countdown", tournament.transform, typeof(TextMeshProUGUI));
+            tournament.countDownUI = Inactive(UI("Countdown", tournament.transform, typeof(TextMeshProUGUI)));
             tournament.tournamentText = Text("Tournament Text", tournament.countDownUI.transform);
             tournament.countDownStart = Text("Countdown Start", tournament.countDownUI.transform);
             tournament.countdownSlider = Slider("Countdown Slider", tournament.countDownUI.transform, 0f);
-            tournament.tournamentDataUI = UI("Tournament Data", tournament.transform);
+            tournament.tournamentDataUI = Inactive(UI("Tournament Data", tournament.transform));
             tournament.tournamentXP = Text("Tournament XP", tournament.tournamentDataUI.transform);
             tournament.tournamentPosition = Text("Tournament Position", tournament.tournamentDataUI.transform);
 
@@ -158,7 +158,7 @@ namespace Host
             Button("Back Button", nav.spectatePanel.transform, "Back", nav.BackButton);
 
             nav.creditsPanel = Inactive(UI("Credits Panel", c));
-            Text("Credits", nav.creditsPanel.transform, "Made by the kart racers team.");
+            Text("Credits", nav.creditsPanel.transform, "Credits");
             Button("Back Button", nav.creditsPanel.transform, "Back", nav.BackButton);
 
             nav.optionsPanel = Inactive(UI("Options Panel", c));

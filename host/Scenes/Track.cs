@@ -58,6 +58,7 @@ namespace Host
                 }
 
                 Audio();
+                Obj("Game Error Logger", null, typeof(GameErrorLogger));
                 Obj("Player Stats", null).AddComponent<PlayerStats>();
 
                 GameObject manager = Obj("Track Manager", null, typeof(PhotonView));
@@ -174,6 +175,14 @@ namespace Host
             volume.profile.settings.Add(ScriptableObject.CreateInstance<MotionBlur>());
             post.AddComponent<PostProcessHandler>();
 
+            // The controls, shown over the start and faded out.
+            GameObject hint = UI("Controls Hint", hud, typeof(Image));
+            Text("Text", hint.transform, "W/S accelerate and brake, A/D steer, Space drift, Shift boost, Ctrl fire, R reset");
+            DisappearingImage fade = hint.AddComponent<DisappearingImage>();
+            fade.image = hint.GetComponent<Image>();
+            fade.waitTime = 6f;
+            fade.fadeOutTime = 2f;
+
             PauseAndQuit pause = UI("Pause", hud).AddComponent<PauseAndQuit>();
             pause.pauseMenu = Panel("Pause Menu", pause.transform, false);
             Button("Resume Button", pause.pauseMenu.transform, "Resume", pause.ClosePause);
@@ -188,6 +197,8 @@ namespace Host
             Transform holder = Obj("Camera Holder", race).transform;
             GameObject cam = Obj("Main Camera", holder, typeof(Camera), typeof(Rigidbody), typeof(CinemachineBrain), typeof(AudioSource));
             cam.tag = "MainCamera";
+            // Tilted down at the kart, as a scene camera behind it is.
+            cam.transform.localRotation = Quaternion.Euler(10f, 0f, 0f);
             Rigidbody camBody = cam.GetComponent<Rigidbody>();
             camBody.isKinematic = true;
             camBody.useGravity = false;
@@ -206,6 +217,7 @@ namespace Host
         public static void BuildCustomizer()
         {
             Obj("Main Camera", null, typeof(Camera)).tag = "MainCamera";
+            Obj("Game Error Logger", null, typeof(GameErrorLogger));
             GameObject model = Obj("Racer Model", null);
             RacerPreferences prefs = Obj("Racer Preferences", null).AddComponent<RacerPreferences>();
             prefs.kartRotator = model.transform;

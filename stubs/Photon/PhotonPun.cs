@@ -752,6 +752,9 @@ namespace Photon.Pun
 
         public Player Owner => m_owner ?? (PhotonNetwork.InRoom ? PhotonNetwork.CurrentRoom.MasterClient : null);
 
+        /// <summary>A scene object's view, which the room owns.</summary>
+        public bool IsRoomView => m_owner == null;
+
         /// <summary>Whether this client owns the view (in a room only).</summary>
         public bool IsMine
         {
