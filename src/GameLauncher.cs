@@ -191,6 +191,7 @@ public class GameLauncher : MonoBehaviourPunCallbacks
                 setJoinType.Add("IsSpectator", joinAsSpectator);
                 setJoinType.Add("DisplayName", PersistentData.localPlayerData.username);
             }
+            setJoinType.Add("remaining", !joinAsSpectator);
             PhotonNetwork.LocalPlayer.SetCustomProperties(setJoinType);
 
             // Only rooms whose lobby property says a slot of the wanted kind is free will match.
@@ -236,6 +237,7 @@ public class GameLauncher : MonoBehaviourPunCallbacks
             setJoinType.Add("IsSpectator", joinAsSpectator);
             setJoinType.Add("DisplayName", PersistentData.localPlayerData.username);
         }
+        setJoinType.Add("remaining", !joinAsSpectator);
         PhotonNetwork.LocalPlayer.SetCustomProperties(setJoinType);
 
         Hashtable roomParameters = new Hashtable();

@@ -246,9 +246,7 @@ public class PlayerStats : MonoBehaviour
             if (m_debugChannel)
                 m_debugChannel.Raise(this, _trackName + " Lap Time Unchanged", DebugChannelSO.Severity.Log);
 
-            // The stored best is cast to int, dropping the fraction, e.g. a best of 62.8 is sent
-            // as 62.
-            _lapTime = (int)currentBestTime.x;
+            _lapTime = currentBestTime.x;
         }
         else
         {
@@ -263,8 +261,7 @@ public class PlayerStats : MonoBehaviour
             if (m_debugChannel)
                 m_debugChannel.Raise(this, _trackName + " Race Time Unchanged", DebugChannelSO.Severity.Log);
 
-            // Same int truncation as the lap time.
-            _raceTime = (int)currentBestTime.y;
+            _raceTime = currentBestTime.y;
         }
         else
         {

@@ -800,7 +800,7 @@ public class RacerAnimator : RacerCoreFeature
             float b = PlayerPrefs.GetFloat("KartColorB");
             m_kartMeshRenderer.materials[0].mainTexture = (Texture2D)Resources.Load("Kart Textures/" + PlayerPrefs.GetString("KartTexture"));
             m_kartMeshRenderer.materials[0].color = new Color(r, g, b);
-            m_kartMeshRenderer.materials[4].color = new Color(r, g, b);
+            m_kartMeshRenderer.materials[3].color = new Color(r, g, b);
             kartColorVector = new Vector3(r, g, b);
         }
 

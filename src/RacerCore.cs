@@ -280,6 +280,7 @@ public class RacerCore : MonoBehaviourPunCallbacks, IPunObservable, IHittable
             photonView.RPC("IncreaseCheckpoint", RpcTarget.Others);
 
         m_passedTracks.Add(_checkpoint);
+        m_lastCheckpoint = _checkpoint.transform.position;
 
         if (m_debugChannel)
             m_debugChannel.Raise(this, $"Passed checkpoint #{CheckpointsPassed}",

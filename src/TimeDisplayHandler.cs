@@ -88,6 +88,7 @@ public class TimeDisplayHandler : MonoBehaviour
 				m_debugChannel.Raise(this, $"Subscribed to local player! Awaiting lap updates.");
 			m_localPlayer.OnRaceCompleted += RaceOver;
 			m_localPlayer.OnLapComplete += UpdateLap;
+			m_localPlayer.OnPlacementChanged += UpdatePlacement;
 		}
 
 		if (m_countdownDisplay)
@@ -104,6 +105,7 @@ public class TimeDisplayHandler : MonoBehaviour
 				m_debugChannel.Raise(this, $"Unsubscribed from local player!");
 			m_localPlayer.OnRaceCompleted -= RaceOver;
 			m_localPlayer.OnLapComplete -= UpdateLap;
+			m_localPlayer.OnPlacementChanged -= UpdatePlacement;
 		}
 		
 		if (m_countdownDisplay)
@@ -304,6 +306,7 @@ public class TimeDisplayHandler : MonoBehaviour
 			m_debugChannel.Raise(this, $"Subscribed to local player! Awaiting lap updates.");
 		m_localPlayer.OnRaceCompleted += RaceOver;
 		m_localPlayer.OnLapComplete += UpdateLap;
+		m_localPlayer.OnPlacementChanged += UpdatePlacement;
 
 		m_initialized = true;
 	}
@@ -391,6 +394,13 @@ public class TimeDisplayHandler : MonoBehaviour
             StartCoroutine(FlashTimes());
         }
     }
+
+	private void UpdatePlacement(int _newPlace)
+	{
+		racePlacement.SetText(_newPlace.ToString());
+		if (_newPlace <= placeColors.Count)
+			racePlacement.color = placeColors[_newPlace - 1];
+	}
 
     private void RaceOver()
     {

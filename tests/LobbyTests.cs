@@ -86,13 +86,12 @@ namespace Tests
             Hashtable props = PhotonNetwork.CurrentRoom.CustomProperties;
             Peer spectator = Peer.Join("sam", spectator: true);
             Peer[] racers = Enumerable.Range(1, 6).Select(i => Peer.Join("racer" + i)).ToArray();
-            racers[0].Player.SetCustomProperties(new Hashtable { { "remaining", true } });
             Do("wait 0.1");
             Assert.Equal((7, 1), (Launcher.totalPlayers, Launcher.totalSpectators));
             Assert.Equal(true, props["player_slots_availabile"]);
             Assert.Equal(false, props["spectator_slots_availabile"]);
             Assert.Equal("Racers 7/8", HostApp.Find<TMP_Text>("Racer Count").text);
-            Assert.Equal("1", HostApp.Find<TMP_Text>("Players Remaining").text);
+            Assert.Equal("7", HostApp.Find<TMP_Text>("Players Remaining").text);
 
             spectator.Leave();
             racers[1].Leave();
@@ -221,8 +220,18 @@ namespace Tests
             RacerCore theirs = Object.FindObjectsOfType<RacerCore>().Single(r => !r.IsLocal);
             Do("wait 6.5");
 
+            TMP_Text place = HostApp.Find<TMP_Text>("RacePlacement");
             Do("peer rpc pat IncreaseCheckpoint", "wait 0.1");
             Assert.Equal(2, Mine.PositionInRace);
+            Assert.Equal(("2", Color.white), (place.text, place.color));
+
+            // Tied on checkpoints: the racer nearer its last checkpoint is ahead.
+            Pass(Mine, 1);
+            Mine.RigidBD.velocity = Vector3.zero;
+            Mine.transform.position = Object.FindObjectsOfType<Checkpoint>().First().transform.position;
+            Do("wait 0.1");
+            Assert.Equal(1, Mine.PositionInRace);
+            Assert.Equal(("1", Color.yellow), (place.text, place.color));
             Pass(Mine, 2);
             Do("wait 0.1");
             Assert.Equal(1, Mine.PositionInRace);

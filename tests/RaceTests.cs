@@ -128,6 +128,9 @@ namespace Tests
             Boot();
             PlayFabSettings.TitleId = "YOUR_TITLE_ID";
             PlayFabClientAPI.RegisterPlayFabUser(new RegisterPlayFabUserRequest { Username = "racer1", Password = "secret1", RequireBothUsernameAndEmail = false }, null, null);
+            // A kept best lap faster than any this race drives.
+            Do("wait 0.1");
+            PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = new System.Collections.Generic.Dictionary<string, string> { { "Canyon Loop_bestLapTime", "1.25" } } }, null, e => Assert.Fail(e.GenerateErrorReport()));
             Do("scene Canyon Loop", "wait 6.6");
 
             CrossStartLine();
@@ -159,8 +162,8 @@ namespace Tests
             GetUserDataResult data = null;
             PlayFabClientAPI.GetUserData(new GetUserDataRequest(), r => data = r, e => Assert.Fail(e.GenerateErrorReport()));
             Do("wait 0.1");
-            Assert.True(float.Parse(data.Data["Canyon Loop_bestLapTime"].Value, System.Globalization.CultureInfo.InvariantCulture) > 0f);
-            Assert.True(data.Data.ContainsKey("Canyon Loop_bestRaceTime"));
+            Assert.Equal("1.25", data.Data["Canyon Loop_bestLapTime"].Value);
+            Assert.True(float.Parse(data.Data["Canyon Loop_bestRaceTime"].Value, System.Globalization.CultureInfo.InvariantCulture) > 0f);
         }
 
         [Fact]
@@ -238,7 +241,7 @@ namespace Tests
             Assert.Equal(new Color(0.8f, 1f, 1f), Racer.transform.Find("Kart/Kart Body/Player Socket/Player/Hair").GetComponent<MeshRenderer>().material.color);
             SkinnedMeshRenderer kart = Racer.transform.Find("Kart/Kart Body/Kart Mesh").GetComponent<SkinnedMeshRenderer>();
             Assert.Equal("Plain", kart.materials[0].mainTexture.name);
-            Assert.Equal(new Color(1f, 0.6f, 1f), kart.materials[4].color);
+            Assert.Equal(new Color(1f, 0.6f, 1f), kart.materials[3].color);
         }
     }
 }

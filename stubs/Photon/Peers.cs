@@ -25,7 +25,7 @@ namespace Photon.Pun
             Room = room;
         }
 
-        /// <summary>The room member: ActorNumber, NickName, CustomProperties (IsSpectator, DisplayName).</summary>
+        /// <summary>The room member: ActorNumber, NickName, CustomProperties (IsSpectator, DisplayName, remaining).</summary>
         public Player Player { get; }
 
         public string Name => Player.NickName;
@@ -43,7 +43,7 @@ namespace Photon.Pun
 
         /// <summary>
         /// Joins this client's room as the next actor, with the custom properties GameLauncher sets
-        /// (IsSpectator, DisplayName = name); this client gets OnPlayerEnteredRoom next frame.
+        /// (IsSpectator, DisplayName = name, remaining = not a spectator); this client gets OnPlayerEnteredRoom next frame.
         /// Throws when this client is in no room, or the room is closed or full.
         /// </summary>
         public static Peer Join(string name, bool spectator = false)

@@ -592,6 +592,7 @@ namespace Photon.Pun
             Player player = new Player(++room.LastActor, name) { m_room = room };
             player.CustomProperties["IsSpectator"] = spectator;
             player.CustomProperties["DisplayName"] = name;
+            player.CustomProperties["remaining"] = !spectator;
             room.Players[player.ActorNumber] = player;
             Peer peer = new Peer(player, room);
             room.Peers.Add(peer);
