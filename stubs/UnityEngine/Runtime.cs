@@ -331,17 +331,17 @@ namespace UnityEngine
 
         public static object FromJson(string json, Type type)
         {
-            if (string.IsNullOrWhiteSpace(json)) return null;
+            if (string.IsNullOrEmpty(json)) return null;
             JsonObject node;
             try
             {
                 node = JsonNode.Parse(json) as JsonObject;
             }
-            catch (JsonException)
+            catch (JsonException e)
             {
-                return null;
+                throw new ArgumentException("JSON parse error: " + e.Message);
             }
-            if (node == null) return null;
+            if (node == null) throw new ArgumentException("JSON must represent an object type.");
             object obj = Activator.CreateInstance(type, true);
             Fill(obj, node);
             return obj;
