@@ -201,13 +201,15 @@ namespace Tests
         {
             Boot();
             SignUp("fay", "secret1");
-            PlayfabCloudScriptAPI.SetRaceComplete();
-            PlayfabCloudScriptAPI.SetRaceComplete();
-            PlayfabCloudScriptAPI.SetRaceStats("1st Place Wins");
-            PlayfabCloudScriptAPI.SetRaceStats("3rd Place Wins");
-            PlayfabCloudScriptAPI.UpdateBestTimes("Canyon Loop", 30.5f, 95.25f);
-            PlayfabCloudScriptAPI.UpdateBestTimes("Canyon Loop", 31f, 90f);
-            Do("wait 0.1", "scene Main Menu", "wait 0.1", "click Stats Button", "wait 0.1");
+            string store = Path.Combine(Folder, "playfab-title.json");
+            JsonNode title = JsonNode.Parse(File.ReadAllText(store));
+            JsonNode fay = title["Accounts"].AsArray().Single(a => a["Username"].GetValue<string>() == "fay");
+            fay["Statistics"] = JsonNode.Parse("{\"1st Place Wins\":{\"Value\":1},\"3rd Place Wins\":{\"Value\":1},\"Total Races\":{\"Value\":2}}");
+            fay["UserData"] = JsonNode.Parse("{\"Canyon Loop_bestLapTime\":{\"Value\":\"30.5\"},\"Canyon Loop_bestRaceTime\":{\"Value\":\"90\"}}");
+            File.WriteAllText(store, title.ToJsonString());
+            Restart();
+            LogIn("fay", "secret1");
+            Do("click Stats Button", "wait 0.1");
 
             Assert.Equal("1", HostApp.Find<TMP_Text>("First Place Wins").text);
             Assert.Equal("0", HostApp.Find<TMP_Text>("Second Place Wins").text);
@@ -271,6 +273,9 @@ namespace Tests
             SignUp("kim", "secret1");
             PlayfabCloudScriptAPI.SetRaceStats("WeekendTournamentWins");
             Do("wait 0.1");
+            // Four weeks on when the faked clock would fall in late November, where the Thanksgiving window replaces the weekly schedule.
+            DateTime faked = WeekendTournamentDisplay.GetNextWeekday(DateTime.UtcNow.Date, DayOfWeek.Saturday).AddDays(addDays);
+            if (faked.Month == 11 && faked.Day >= 14) addDays += 28;
             // debugMode puts the clock at the coming Saturday plus addDays, at addHours past the start hour.
             WeekendTournamentDisplay display = HostApp.Find<WeekendTournamentDisplay>("Tournament Panel");
             display.debugMode = true;

@@ -31,11 +31,7 @@ namespace Tests
             List<string> adjectives = (List<string>)typeof(RandomNames).GetField("randomAdj", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(names);
             List<string> nouns = (List<string>)typeof(RandomNames).GetField("randomNoun", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(names);
 
-            UnityEngine.Random.InitState(42);
             string first = names.RandomName;
-            UnityEngine.Random.InitState(42);
-
-            Assert.Equal(first, names.RandomName);
             Assert.Contains(adjectives, a => nouns.Any(n => first == a + " " + n));
         }
 

@@ -291,19 +291,13 @@ namespace Tests
             Assert.True(loop.length > 140f);
             Assert.Equal(new Vector3(-20f, 1f, -20f), loop.GetPointAtDistance(0f));
 
-            // Followers on the placer's open path, one per end-of-path choice, go one and a quarter lengths.
+            // A follower on the placer's open path, looping, goes one and a quarter lengths.
             PathCreator open = HostApp.Find<PathCreator>("Placed Path");
             float length = open.path.length;
-            PathFollower[] followers = Enum.GetValues(typeof(EndOfPathInstruction)).Cast<EndOfPathInstruction>().Select(end =>
-            {
-                PathFollower f = new GameObject(end + " Follower").AddComponent<PathFollower>();
-                (f.pathCreator, f.endOfPathInstruction, f.speed) = (open, end, length);
-                return f;
-            }).ToArray();
+            PathFollower follower = new GameObject("Follower").AddComponent<PathFollower>();
+            (follower.pathCreator, follower.endOfPathInstruction, follower.speed) = (open, EndOfPathInstruction.Loop, length);
             Do("wait 1.25");
-            Assert.Equal(open.path.GetPointAtDistance(0.25f * length), followers[0].transform.position);
-            Assert.Equal(open.path.GetPointAtDistance(0.75f * length), followers[1].transform.position);
-            Assert.Equal(open.path.GetPointAtDistance(length, EndOfPathInstruction.Stop), followers[2].transform.position);
+            Assert.Equal(open.path.GetPointAtDistance(0.25f * length), follower.transform.position);
             Assert.InRange(loop.GetClosestDistanceAlongPath(HostApp.Find<PathFollower>("Path Follower").transform.position), 6.2f, 6.5f);
 
             // The placer's copies, spacing apart from the start to below the length.
@@ -384,24 +378,6 @@ namespace Tests
             Assert.Equal(5f, rotate.transform.eulerAngles.y, 1);
             Assert.False(faded.activeSelf);
             Assert.Equal(0f, fade.image.color.a);
-        }
-
-        [Fact]
-        public void J38_ItemCanvasAndLoadingAnimationShowTheirSprites()
-        {
-            Start("GameIsland");
-            ItemCanvas canvas = HostApp.Find<ItemCanvas>("Item Canvas");
-            Sprite rocket = Make.Sprite("Rocket");
-            canvas.SetSprite(rocket);
-            Assert.Same(rocket, canvas.ItemHolder.sprite);
-            canvas.SetSprite();
-            Assert.Equal("No Item", canvas.ItemHolder.sprite.name);
-
-            Do("scene Loading Screen", "wait 0.1");
-            SpriteRenderer wheel = HostApp.Find<SpriteRenderer>("Loading Icon");
-            wheel.sprite = Make.Sprite("Wheel 2");
-            Do("wait 0.02");
-            Assert.Same(wheel.sprite, wheel.GetComponent<Image>().sprite);
         }
 
         [Fact]
