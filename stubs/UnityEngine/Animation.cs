@@ -1,6 +1,5 @@
 // Stand-in for Unity's animation (UnityEngine, UnityEngine.Animations): Animator running a state machine the host defines
 // (states, bool and end-of-state transitions, StateMachineBehaviours), clips, IK setters kept but not applied.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -11,19 +10,13 @@ namespace UnityEngine
         public float length { get; set; } = 1f;
     }
 
-    public class RuntimeAnimatorController : Object
-    {
-        public virtual AnimationClip[] animationClips => new AnimationClip[0];
-    }
+    public class RuntimeAnimatorController : Object { }
 
     /// <summary>The controller asset the editor would have saved (Unity's lives in UnityEditor.Animations; src never names it).
-    /// The first state is the default one. Any-state transitions are checked before the current state's.</summary>
+    /// The first state is the default one.</summary>
     public class AnimatorController : RuntimeAnimatorController
     {
         public List<AnimatorState> states = new List<AnimatorState>();
-        public List<AnimatorTransition> anyStateTransitions = new List<AnimatorTransition>();
-
-        public override AnimationClip[] animationClips => states.Where(s => s.motion != null).Select(s => s.motion).ToArray();
 
         public AnimatorState AddState(string name, AnimationClip motion = null, params StateMachineBehaviour[] behaviours)
         {
@@ -45,18 +38,17 @@ namespace UnityEngine
         internal const string LayerPrefix = "Base Layer.";
         public string name;
         public AnimationClip motion;
-        public float speed = 1f;
         public List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
         public List<AnimatorTransition> transitions = new List<AnimatorTransition>();
 
         /// <summary>Seconds of one pass through the state: its clip's length, 1 without a clip.</summary>
         public float length => motion != null && motion.length > 0f ? motion.length : 1f;
 
-        /// <summary>A transition to destination; add conditions with When. With hasExitTime it waits until exitTime
-        /// (normalized; 1 = the state's end), without it it needs at least one condition.</summary>
-        public AnimatorTransition AddTransition(string destination, bool hasExitTime = false, float exitTime = 1f)
+        /// <summary>A transition to destination; add conditions with When. With hasExitTime it waits until the state's end,
+        /// without it it needs at least one condition.</summary>
+        public AnimatorTransition AddTransition(string destination, bool hasExitTime = false)
         {
-            AnimatorTransition t = new AnimatorTransition { destination = destination, hasExitTime = hasExitTime, exitTime = exitTime };
+            AnimatorTransition t = new AnimatorTransition { destination = destination, hasExitTime = hasExitTime };
             transitions.Add(t);
             return t;
         }
@@ -66,7 +58,6 @@ namespace UnityEngine
     {
         public string destination;
         public bool hasExitTime;
-        public float exitTime = 1f;
         public List<AnimatorCondition> conditions = new List<AnimatorCondition>();
 
         /// <summary>Adds a condition: the bool parameter must equal value.</summary>
@@ -86,23 +77,17 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         internal string m_name;
-        public float normalizedTime { get; internal set; }
-        public float length { get; internal set; }
-        public int shortNameHash => Animator.StringToHash(m_name ?? "");
-        public int fullPathHash => Animator.StringToHash(AnimatorState.LayerPrefix + (m_name ?? ""));
         public bool IsName(string name) { return m_name != null && (m_name == name || AnimatorState.LayerPrefix + m_name == name); }
     }
 
-    public enum AvatarIKGoal { LeftFoot = 0, RightFoot = 1, LeftHand = 2, RightHand = 3 }
+    public enum AvatarIKGoal { LeftHand = 2, RightHand = 3 }
 
     public class Animator : Behaviour
     {
         public RuntimeAnimatorController runtimeAnimatorController;
-        public float speed = 1f;
 
         // Per instance and not copied by Instantiate (readonly): a clone starts fresh in its default state, as in Unity.
         private readonly Dictionary<int, object> m_parameters = new Dictionary<int, object>();
-        private readonly HashSet<int> m_triggers = new HashSet<int>();
         private readonly Playback m_playback = new Playback();
 
         private sealed class Playback
@@ -151,15 +136,12 @@ namespace UnityEngine
                 return;
             }
             AnimatorState state = m_playback.state;
-            float before = m_playback.time / state.length;
-            m_playback.time += deltaTime * speed * state.speed;
+            m_playback.time += deltaTime;
             float after = m_playback.time / state.length;
-            AnimatorTransition taken = controller.anyStateTransitions.FirstOrDefault(t => t.destination != state.name && Ready(t, before, after))
-                ?? state.transitions.FirstOrDefault(t => Ready(t, before, after));
+            AnimatorTransition taken = state.transitions.FirstOrDefault(t => Ready(t, after));
             AnimatorState next = taken != null ? controller.FindState(taken.destination) : null;
             if (next != null)
             {
-                foreach (AnimatorCondition c in taken.conditions) if (m_triggers.Remove(StringToHash(c.parameter))) m_parameters.Remove(StringToHash(c.parameter));
                 Switch(next);
                 return;
             }
@@ -167,15 +149,10 @@ namespace UnityEngine
             foreach (StateMachineBehaviour b in Behaviours(state)) Engine.Guard(() => b.OnStateUpdate(this, info, 0));
         }
 
-        private bool Ready(AnimatorTransition t, float before, float after)
+        private bool Ready(AnimatorTransition t, float after)
         {
             if (!t.hasExitTime && t.conditions.Count == 0) return false;
-            if (t.hasExitTime)
-            {
-                // Below 1 the exit time comes round on every loop; from 1 on it holds once reached.
-                bool reached = t.exitTime >= 1f ? after >= t.exitTime : Mathf.Floor(before - t.exitTime) < Mathf.Floor(after - t.exitTime);
-                if (!reached) return false;
-            }
+            if (t.hasExitTime && after < 1f) return false;
             return t.conditions.All(c => GetBool(c.parameter) == c.value);
         }
 
@@ -213,7 +190,6 @@ namespace UnityEngine
         public void SetFloat(int id, float value) { m_parameters[id] = value; }
         public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
         public float GetFloat(int id) { return m_parameters.TryGetValue(id, out object v) && v is float f ? f : 0f; }
-        public void SetTrigger(string name) { int id = StringToHash(name); m_parameters[id] = true; m_triggers.Add(id); }
 
         /// <summary>Switches to the state now (exit behaviours of the old one, enter of the new); already in it, nothing.</summary>
         public void Play(string stateName)
@@ -237,19 +213,17 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>The current state (before the first update, the default state at time 0).</summary>
+        /// <summary>The current state (before the first update, the default state).</summary>
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             AnimatorController controller = Controller;
             AnimatorState state = m_playback.controller == controller ? m_playback.state : null;
-            float time = m_playback.time;
             if (state == null)
             {
                 if (controller == null || controller.states.Count == 0) return default;
                 state = controller.states[0];
-                time = 0f;
             }
-            return new AnimatorStateInfo { m_name = state.name, normalizedTime = time / state.length, length = state.length };
+            return new AnimatorStateInfo { m_name = state.name };
         }
 
         public void SetIKPositionWeight(AvatarIKGoal goal, float value) { }
@@ -270,15 +244,5 @@ namespace UnityEngine
 
 namespace UnityEngine.Animations
 {
-    public struct ConstraintSource
-    {
-        public Transform sourceTransform;
-        public float weight;
-    }
-
-    public sealed class ParentConstraint : Behaviour
-    {
-        public bool constraintActive;
-        public float weight = 1f;
-    }
+    public sealed class ParentConstraint : Behaviour { }
 }

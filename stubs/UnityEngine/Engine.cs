@@ -17,8 +17,6 @@ namespace UnityEngine
         public string path;
         public int buildIndex = -1;
         public bool isLoaded;
-        internal readonly int handle = ++s_handles;
-        private static int s_handles;
     }
 
     public static class Engine
@@ -40,19 +38,10 @@ namespace UnityEngine
         private static readonly List<MonoBehaviour> s_pendingStart = new List<MonoBehaviour>();
         private static readonly List<(Object obj, float time)> s_pendingDestroy = new List<(Object, float)>();
         private static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
-        private static readonly List<Invocation> s_invokes = new List<Invocation>();
         private static readonly List<Action> s_nextFrame = new List<Action>();
         private static readonly List<Action> s_sceneOps = new List<Action>();
         private static readonly Dictionary<(Type, string), MethodInfo> s_methods = new Dictionary<(Type, string), MethodInfo>();
         internal static readonly MainThreadContext s_context = new MainThreadContext();
-
-        private sealed class Invocation
-        {
-            public MonoBehaviour target;
-            public string method;
-            public float time;
-            public float repeat;
-        }
 
         /// <summary>Posts work to the frame loop's thread, as Unity's UnitySynchronizationContext does.</summary>
         internal sealed class MainThreadContext : SynchronizationContext
@@ -125,7 +114,6 @@ namespace UnityEngine
             s_pendingStart.Clear();
             s_pendingDestroy.Clear();
             s_coroutines.Clear();
-            s_invokes.Clear();
             s_nextFrame.Clear();
             s_sceneOps.Clear();
             s_activeScene = null;
@@ -137,7 +125,6 @@ namespace UnityEngine
             Input.ResetState();
             GUILayout.PendingChoice = null;
             GUILayout.DrawnGrids.Clear();
-            SceneManagement.SceneManager.ClearEvents();
             Application.ClearEvents();
             SynchronizationContext.SetSynchronizationContext(s_context);
         }
@@ -222,7 +209,6 @@ namespace UnityEngine
             }
             if (!additive || s_activeScene == null) s_activeScene = scene;
             foreach (GameObject root in scene.m_roots.ToList()) RefreshActive(root);
-            SceneManagement.SceneManager.RaiseLoaded(scene, additive);
             return scene;
         }
 
@@ -232,7 +218,6 @@ namespace UnityEngine
             scene.isLoaded = false;
             s_scenes.Remove(scene);
             if (s_activeScene == scene) s_activeScene = s_scenes.FirstOrDefault(s => s != s_dontDestroy);
-            SceneManagement.SceneManager.RaiseUnloaded(scene);
         }
 
         /// <summary>Queues a scene operation for the start of the next frame, as Unity loads scenes.</summary>
@@ -390,7 +375,6 @@ namespace UnityEngine
                 }
                 if (mb.m_awoken) Send(mb, "OnDestroy");
                 s_coroutines.RemoveAll(co => co.m_owner == mb);
-                s_invokes.RemoveAll(i => i.target == mb);
                 s_pendingStart.Remove(mb);
             }
             else if (wasActive && c is Behaviour b && b.m_enabled && Has(b, "OnDisable"))
@@ -548,7 +532,7 @@ namespace UnityEngine
             return value;
         }
 
-        // ---------------------------------------------------------------- coroutines and Invoke
+        // ---------------------------------------------------------------- coroutines
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
@@ -627,7 +611,6 @@ namespace UnityEngine
         private static bool ReadyAfterUpdate(Coroutine co)
         {
             object w = co.m_wait;
-            if (w is WaitForFixedUpdate || w is WaitForEndOfFrame) return false;
             if (co.m_frame == Time.frameCount && !(w is Coroutine || w is CustomYieldInstruction || w is AsyncOperation)) return false;
             switch (w)
             {
@@ -638,21 +621,6 @@ namespace UnityEngine
                 case AsyncOperation op: return op.isDone;
                 default: return true;
             }
-        }
-
-        internal static void ScheduleInvoke(MonoBehaviour target, string method, float time, float repeat)
-        {
-            s_invokes.Add(new Invocation { target = target, method = method, time = Time.time + time, repeat = repeat });
-        }
-
-        internal static void CancelInvoke(MonoBehaviour target, string method)
-        {
-            s_invokes.RemoveAll(i => i.target == target && (method == null || i.method == method));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour target, string method)
-        {
-            return s_invokes.Any(i => i.target == target && i.method == method);
         }
 
         // ---------------------------------------------------------------- the frame
@@ -713,24 +681,16 @@ namespace UnityEngine
                 RunStarts();
                 Call("FixedUpdate");
                 Physics.Simulate(Time.fixedDeltaTime);
-                RunCoroutines(co => co.m_wait is WaitForFixedUpdate);
             }
             Time.EndFixed();
 
             RunStarts();
             Call("Update");
-            foreach (Invocation inv in s_invokes.Where(i => Time.time >= i.time).ToList())
-            {
-                if (inv.repeat > 0) inv.time += inv.repeat;
-                else s_invokes.Remove(inv);
-                if (inv.target && inv.target.isActiveAndEnabled) Send(inv.target, inv.method);
-            }
             RunCoroutines(ReadyAfterUpdate);
             Animator.UpdateAll(Time.deltaTime);
             Call("LateUpdate");
             GUILayout.DrawnGrids.Clear();
             Call("OnGUI");
-            RunCoroutines(co => co.m_wait is WaitForEndOfFrame);
             foreach ((Object obj, float time) in s_pendingDestroy.ToList())
             {
                 if (Time.time < time) continue;

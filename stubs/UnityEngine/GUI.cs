@@ -8,33 +8,24 @@ namespace UnityEngine
     public class GUIContent
     {
         public string text;
-        public Texture image;
-        public string tooltip = "";
-        public GUIContent() { text = ""; }
-        public GUIContent(string text) { this.text = text; }
-        public GUIContent(string text, Texture image) { this.text = text; this.image = image; }
+        public GUIContent(string text, Texture image) { this.text = text; }
         public override string ToString() { return text; }
     }
 
     public class GUIStyle
     {
-        public string name = "";
-        public GUIStyle() { }
-        public GUIStyle(string name) { this.name = name; }
+        public GUIStyle(string name) { }
     }
 
     public sealed class GUISkin : ScriptableObject
     {
         public GUIStyle button = new GUIStyle("button");
-        public GUIStyle label = new GUIStyle("label");
         public GUIStyle[] customStyles = new GUIStyle[0];
     }
 
     public sealed class GUILayoutOption
     {
-        internal readonly string m_kind;
-        internal readonly float m_value;
-        internal GUILayoutOption(string kind, float value) { m_kind = kind; m_value = value; }
+        internal GUILayoutOption() { }
     }
 
     public static class GUILayout
@@ -54,7 +45,7 @@ namespace UnityEngine
         public static void BeginVertical(params GUILayoutOption[] options) { }
         public static void EndVertical() { }
         public static void FlexibleSpace() { }
-        public static GUILayoutOption MaxWidth(float maxWidth) { return new GUILayoutOption("MaxWidth", maxWidth); }
+        public static GUILayoutOption MaxWidth(float maxWidth) { return new GUILayoutOption(); }
 
         public static int SelectionGrid(int selected, GUIContent[] contents, int xCount, GUIStyle style, params GUILayoutOption[] options)
         {

@@ -25,20 +25,14 @@ namespace UnityEngine
         private static readonly Dictionary<string, float> s_axes = new Dictionary<string, float>();
         private static readonly Dictionary<string, float> s_mouseAxes = new Dictionary<string, float>();
 
-        /// <summary>The default input manager's axes: negative and positive keys (main and alternative).</summary>
+        /// <summary>The default input manager's axes that the scripts read: negative and positive keys (main and alternative).</summary>
         private static readonly Dictionary<string, (KeyCode[] neg, KeyCode[] pos)> s_axisKeys = new Dictionary<string, (KeyCode[], KeyCode[])>
         {
             { "Horizontal", (new[] { KeyCode.A, KeyCode.LeftArrow }, new[] { KeyCode.D, KeyCode.RightArrow }) },
             { "Vertical", (new[] { KeyCode.S, KeyCode.DownArrow }, new[] { KeyCode.W, KeyCode.UpArrow }) },
             { "Jump", (new KeyCode[0], new[] { KeyCode.Space }) },
-            { "Fire1", (new KeyCode[0], new[] { KeyCode.LeftControl, KeyCode.Mouse0 }) },
-            { "Fire2", (new KeyCode[0], new[] { KeyCode.LeftAlt, KeyCode.Mouse1 }) },
             { "Fire3", (new KeyCode[0], new[] { KeyCode.LeftShift, KeyCode.Mouse2 }) },
-            { "Submit", (new KeyCode[0], new[] { KeyCode.Return, KeyCode.KeypadEnter }) },
-            { "Cancel", (new KeyCode[0], new[] { KeyCode.Escape }) },
         };
-
-        public static Vector3 mousePosition { get; set; }
 
         // ------------------------------------------------ the host's side
 
@@ -92,7 +86,7 @@ namespace UnityEngine
             if (s_mouseAxes.TryGetValue(axis, out float mouse)) return mouse;
             if (!s_axisKeys.TryGetValue(axis, out (KeyCode[] neg, KeyCode[] pos) keys))
             {
-                if (axis == "Mouse X" || axis == "Mouse Y" || axis == "Mouse ScrollWheel") return 0f;
+                if (axis == "Mouse X" || axis == "Mouse Y") return 0f;
                 throw new ArgumentException("Input Axis " + axis + " is not setup.\n To change the input settings use: Edit -> Settings -> Input");
             }
             float v = 0f;
@@ -119,7 +113,7 @@ namespace UnityEngine
             s_axes.TryGetValue(axisName, out float current);
             if (s_axes.ContainsKey("@" + axisName) && s_axes["@" + axisName] == Time.frameCount) return current;
             if (target != 0f && Mathf.Sign(target) != Mathf.Sign(current) && current != 0f) current = 0f;
-            // Keyboard axes ease at 3 units a second; the button axes (Jump, Fire) at 1000, at once.
+            // Keyboard axes ease at 3 units a second; the button axes (Jump, Fire3) at 1000, at once.
             float rate = axisName == "Horizontal" || axisName == "Vertical" ? 3f : 1000f;
             current = Mathf.MoveTowards(current, target, rate * Time.unscaledDeltaTime);
             s_axes[axisName] = current;
@@ -127,23 +121,10 @@ namespace UnityEngine
             return current;
         }
 
+        /// <summary>Key names: the digits "0" to "9" (the number row).</summary>
         private static KeyCode KeyFromName(string name)
         {
-            switch (name)
-            {
-                case "space": return KeyCode.Space;
-                case "return": case "enter": return KeyCode.Return;
-                case "escape": return KeyCode.Escape;
-                case "tab": return KeyCode.Tab;
-                case "left shift": return KeyCode.LeftShift;
-                case "left ctrl": return KeyCode.LeftControl;
-                case "up": return KeyCode.UpArrow;
-                case "down": return KeyCode.DownArrow;
-                case "left": return KeyCode.LeftArrow;
-                case "right": return KeyCode.RightArrow;
-            }
             if (name.Length == 1 && char.IsDigit(name[0])) return KeyCode.Alpha0 + (name[0] - '0');
-            if (!char.IsDigit(name[0]) && Enum.TryParse(name, true, out KeyCode key)) return key;
             throw new ArgumentException("Input Key named: " + name + " is unknown");
         }
     }

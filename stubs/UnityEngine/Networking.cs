@@ -16,13 +16,9 @@ namespace UnityEngine.Networking
     public class DownloadHandler
     {
         public string text { get; internal set; } = "";
-        public byte[] data => System.Text.Encoding.UTF8.GetBytes(text);
     }
 
-    public class UnityWebRequestAsyncOperation : AsyncOperation
-    {
-        public UnityWebRequest webRequest { get; internal set; }
-    }
+    public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
     public class UnityWebRequest : IDisposable
     {
@@ -31,10 +27,8 @@ namespace UnityEngine.Networking
         private volatile bool m_done;
 
         public string url { get; set; }
-        public string method { get; set; } = "GET";
         public CertificateHandler certificateHandler { get; set; }
         public DownloadHandler downloadHandler { get; set; } = new DownloadHandler();
-        public long responseCode { get; private set; }
         public string error { get; private set; }
         public bool isDone => m_done;
         public bool isHttpError { get; private set; }
@@ -62,22 +56,22 @@ namespace UnityEngine.Networking
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            UnityWebRequestAsyncOperation op = new UnityWebRequestAsyncOperation { webRequest = this };
+            UnityWebRequestAsyncOperation op = new UnityWebRequestAsyncOperation();
             Task.Run(async () =>
             {
                 try
                 {
                     string target = Resolve(url);
                     if (target == null) throw new HttpRequestException("Cannot resolve destination host");
-                    using HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(method), target);
+                    using HttpRequestMessage message = new HttpRequestMessage(HttpMethod.Get, target);
                     foreach (KeyValuePair<string, string> h in m_headers) message.Headers.TryAddWithoutValidation(h.Key, h.Value);
                     using HttpResponseMessage response = await s_client.SendAsync(message);
-                    responseCode = (long)response.StatusCode;
+                    long code = (long)response.StatusCode;
                     downloadHandler.text = await response.Content.ReadAsStringAsync();
-                    if (responseCode >= 400)
+                    if (code >= 400)
                     {
                         isHttpError = true;
-                        error = "HTTP/1.1 " + responseCode + " " + response.ReasonPhrase;
+                        error = "HTTP/1.1 " + code + " " + response.ReasonPhrase;
                     }
                 }
                 catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException || e is UriFormatException)

@@ -23,7 +23,6 @@ namespace UnityEngine
         public static float deltaTime => s_inFixed ? fixedDeltaTime : s_deltaTime;
         public static float unscaledTime => s_unscaledTime;
         public static float unscaledDeltaTime => s_unscaledDeltaTime;
-        public static float fixedTime => s_fixedTime;
 
         internal static void ResetClock()
         {
@@ -73,10 +72,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { m_Seconds = seconds; }
     }
 
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -92,38 +87,20 @@ namespace UnityEngine
         public override bool keepWaiting => Time.unscaledTime < m_until;
     }
 
-
-
     public class AsyncOperation : YieldInstruction
     {
         internal bool m_isDone;
         internal Action m_onActivate;
-        private bool m_allow = true;
 
         public bool isDone => m_isDone;
-        public float progress => m_isDone ? 1f : m_allow ? 0.5f : 0.9f;
-        public int priority { get; set; }
-
-        public bool allowSceneActivation
-        {
-            get { return m_allow; }
-            set
-            {
-                m_allow = value;
-                if (value && m_onActivate != null) Engine.QueueSceneOp(Activate);
-            }
-        }
-
-        public event Action<AsyncOperation> completed;
 
         internal void Activate()
         {
-            if (m_isDone || !m_allow) return;
+            if (m_isDone) return;
             Action act = m_onActivate;
             m_onActivate = null;
             act?.Invoke();
             m_isDone = true;
-            completed?.Invoke(this);
         }
     }
 
@@ -132,36 +109,25 @@ namespace UnityEngine
         public static string ExtractStackTrace() { return Environment.StackTrace; }
     }
 
-    public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+    public enum LogType { Error = 0, Warning = 2, Log = 3, Exception = 4 }
 
     public static class Debug
     {
-
         public static void Log(object message) { Application.Emit(message?.ToString() ?? "Null", "", LogType.Log); }
-        public static void Log(object message, Object context) { Log(message); }
         public static void LogWarning(object message) { Application.Emit(message?.ToString() ?? "Null", "", LogType.Warning); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
         public static void LogError(object message) { Application.Emit(message?.ToString() ?? "Null", Environment.StackTrace, LogType.Error); }
-        public static void LogError(object message, Object context) { LogError(message); }
 
         public static void LogException(Exception exception)
         {
             Application.Emit(exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "", LogType.Exception);
         }
 
-        public static void LogException(Exception exception, Object context) { LogException(exception); }
-
         /// <summary>Scene-view lines: nothing is drawn here.</summary>
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
     }
-
-    public enum RuntimePlatform { WindowsPlayer = 2, LinuxPlayer = 13, WebGLPlayer = 17, WindowsEditor = 7 }
 
     public static class Application
     {
@@ -172,11 +138,6 @@ namespace UnityEngine
 
         /// <summary>Where the host prints the log; null prints nothing.</summary>
         public static Action<string, LogType> Printer;
-
-        public static bool isPlaying => true;
-        public static bool isEditor => false;
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static string version { get; set; } = "1.0";
 
         internal static void Emit(string message, string stackTrace, LogType type)
         {
@@ -246,7 +207,6 @@ namespace UnityEngine
         public static void SetFloat(string key, float value) { Set(key, value); }
         public static void SetString(string key, string value) { Set(key, value); }
 
-
         public static float GetFloat(string key, float defaultValue = 0f)
         {
             return Values.TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.Number ? e.GetSingle() : defaultValue;
@@ -308,7 +268,7 @@ namespace UnityEngine
         }
     }
 
-    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
+    public enum CursorLockMode { None = 0, Locked = 1 }
 
     public static class Cursor
     {
@@ -325,8 +285,6 @@ namespace UnityEngine
     /// <summary>Public and [SerializeField] fields, as Unity's serializer reads them.</summary>
     public static class JsonUtility
     {
-
-
         public static T FromJson<T>(string json) { return (T)FromJson(json, typeof(T)); }
 
         public static object FromJson(string json, Type type)
@@ -347,13 +305,11 @@ namespace UnityEngine
             return obj;
         }
 
-
         private static IEnumerable<FieldInfo> Fields(Type type)
         {
             return type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                 .Where(f => !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)));
         }
-
 
         private static void Fill(object target, JsonObject node)
         {

@@ -14,37 +14,17 @@ namespace UnityEngine.SceneManagement
         internal Scene(SceneData data) { m_data = data; }
 
         public string name => m_data?.name;
-        public string path => m_data?.path;
-        public int buildIndex => m_data?.buildIndex ?? -1;
         public bool isLoaded => m_data != null && m_data.isLoaded;
         public bool IsValid() { return m_data != null; }
-        public int handle => m_data?.handle ?? 0;
-        public int rootCount => m_data?.m_roots.Count ?? 0;
         public GameObject[] GetRootGameObjects() { return m_data?.m_roots.ToArray() ?? new GameObject[0]; }
         public static bool operator ==(Scene a, Scene b) { return a.m_data == b.m_data; }
         public static bool operator !=(Scene a, Scene b) { return a.m_data != b.m_data; }
         public override bool Equals(object other) { return other is Scene s && s == this; }
-        public override int GetHashCode() { return m_data?.handle ?? 0; }
+        public override int GetHashCode() { return m_data?.GetHashCode() ?? 0; }
     }
 
     public static class SceneManager
     {
-        public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
-
-        internal static void ClearEvents()
-        {
-            sceneLoaded = null;
-            sceneUnloaded = null;
-        }
-
-        internal static void RaiseLoaded(SceneData scene, bool additive)
-        {
-            sceneLoaded?.Invoke(new Scene(scene), additive ? LoadSceneMode.Additive : LoadSceneMode.Single);
-        }
-
-        internal static void RaiseUnloaded(SceneData scene) { sceneUnloaded?.Invoke(new Scene(scene)); }
-
         public static int sceneCount => Engine.s_scenes.Count(s => s != Engine.s_dontDestroy);
         public static int sceneCountInBuildSettings => Engine.s_buildList.Count;
 
@@ -110,8 +90,6 @@ namespace UnityEngine.SceneManagement
             return index < 0 ? null : LoadSceneAsync(index, mode);
         }
 
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single); }
-
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode)
         {
             AsyncOperation op = new AsyncOperation();
@@ -126,8 +104,6 @@ namespace UnityEngine.SceneManagement
             if (!scene.isLoaded) throw new ArgumentException("Scene to unload is invalid");
             return UnloadSceneAsync(scene);
         }
-
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) { return UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex)); }
 
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
