@@ -11,18 +11,16 @@ namespace PathCreation
         private readonly int m_anchorCount;
 
         internal readonly bool isClosed;
-        internal readonly PathSpace space;
 
         /// <summary>A path through the transforms' positions, in order; closed joins the last back to the first.</summary>
         public BezierPath(IEnumerable<Transform> transforms, bool isClosed, PathSpace space)
-            : this(PositionsOf(transforms), isClosed, space)
+            : this(PositionsOf(transforms), isClosed)
         {
         }
 
-        internal BezierPath(IList<Vector3> anchors, bool isClosed, PathSpace space)
+        internal BezierPath(IList<Vector3> anchors, bool isClosed)
         {
             this.isClosed = isClosed;
-            this.space = space;
             m_anchorCount = anchors.Count;
             int n = anchors.Count;
             if (n == 0) return;

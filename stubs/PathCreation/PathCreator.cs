@@ -36,7 +36,7 @@ namespace PathCreation
             {
                 if (m_BezierPath == null)
                 {
-                    m_BezierPath = new BezierPath(new[] { new Vector3(-2, 0, 0), new Vector3(0, 0, 2), new Vector3(2, 0, 0) }, false, PathSpace.xyz);
+                    m_BezierPath = new BezierPath(new[] { new Vector3(-2, 0, 0), new Vector3(0, 0, 2), new Vector3(2, 0, 0) }, false);
                 }
                 return m_BezierPath;
             }

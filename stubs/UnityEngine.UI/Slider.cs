@@ -16,19 +16,6 @@ namespace UnityEngine.UI
         [SerializeField] private float m_Value;
         [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
 
-        public float minValue
-        {
-            get { return m_MinValue; }
-            set
-            {
-                if (m_MinValue != value)
-                {
-                    m_MinValue = value;
-                    Set(m_Value);
-                }
-            }
-        }
-
         public float maxValue
         {
             get { return m_MaxValue; }

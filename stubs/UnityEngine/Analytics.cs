@@ -1,4 +1,4 @@
-// Stand-in for Unity's analytics and assertions (UnityEngine.Analytics, UnityEngine.Assertions).
+// Stand-in for Unity's analytics (UnityEngine.Analytics), and the assertions namespace (UnityEngine.Assertions), which the game only names in a using directive.
 using System;
 
 namespace UnityEngine.Analytics
@@ -13,27 +13,13 @@ namespace UnityEngine.Analytics
             Console.WriteLine("[Analytics] " + customEventName);
             return AnalyticsResult.Ok;
         }
-
-        public static AnalyticsResult CustomEvent(string customEventName, System.Collections.Generic.IDictionary<string, object> eventData)
-        {
-            Console.WriteLine("[Analytics] " + customEventName + " " + string.Join(", ", eventData));
-            return AnalyticsResult.Ok;
-        }
     }
 }
 
 namespace UnityEngine.Assertions
 {
+    // Nothing in it is called; the class keeps the namespace, so the using directive resolves.
     public static class Assert
     {
-        public static void IsTrue(bool condition) { if (!condition) throw new AssertionException("Assertion failed. Value was False", "Expected: True"); }
-        public static void IsTrue(bool condition, string message) { if (!condition) throw new AssertionException("Assertion failed. Value was False", message); }
-        public static void IsNotNull(object value) { if (value == null || value is Object o && !o) throw new AssertionException("Assertion failed. Value was Null", "Expected: Value was not Null"); }
-        public static void IsNotNull(object value, string message) { if (value == null || value is Object o && !o) throw new AssertionException("Assertion failed. Value was Null", message); }
-    }
-
-    public class AssertionException : Exception
-    {
-        public AssertionException(string message, string userMessage) : base(message + "\n" + userMessage) { }
     }
 }

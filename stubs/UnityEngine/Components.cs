@@ -7,29 +7,23 @@ namespace UnityEngine
 {
     public class Texture : Object
     {
-        public int width { get; set; } = 1;
-        public int height { get; set; } = 1;
     }
 
     public class Texture2D : Texture
     {
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        public Texture2D(int width, int height) { }
     }
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; set; }
-        public Rect rect { get; set; }
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture, rect = rect, name = texture != null ? texture.name : "" };
+            return new Sprite { name = texture != null ? texture.name : "" };
         }
     }
 
     public class Shader : Object
     {
-        public static Shader Find(string name) { return new Shader { name = name }; }
     }
 
     public class Material : Object
@@ -44,9 +38,6 @@ namespace UnityEngine
         public Color GetColor(string name) { return m_properties.TryGetValue(name, out object v) ? (Color)v : Color.white; }
         public void SetTexture(string name, Texture value) { m_properties[name] = value; }
         public Texture GetTexture(string name) { return m_properties.TryGetValue(name, out object v) ? (Texture)v : null; }
-        public void SetFloat(string name, float value) { m_properties[name] = value; }
-        public float GetFloat(string name) { return m_properties.TryGetValue(name, out object v) ? (float)v : 0f; }
-        public bool HasProperty(string name) { return true; }
     }
 
     public sealed class MaterialPropertyBlock
@@ -55,31 +46,13 @@ namespace UnityEngine
         public void SetColor(string name, Color value) { m_properties[name] = value; }
         public Color GetColor(string name) { return m_properties.TryGetValue(name, out object v) ? (Color)v : Color.clear; }
         public void SetTexture(string name, Texture value) { m_properties[name] = value; }
-        public void SetFloat(string name, float value) { m_properties[name] = value; }
         public void Clear() { m_properties.Clear(); }
-        public bool isEmpty => m_properties.Count == 0;
         internal void CopyTo(MaterialPropertyBlock other) { other.m_properties.Clear(); foreach (var p in m_properties) other.m_properties[p.Key] = p.Value; }
     }
 
     public class Mesh : Object
     {
-        public Vector3[] vertices { get; set; } = new Vector3[0];
-        public int[] triangles { get; set; } = new int[0];
-        public Vector2[] uv { get; set; } = new Vector2[0];
-        public Vector3[] normals { get; set; } = new Vector3[0];
         public Bounds bounds { get; set; } = new Bounds(Vector3.zero, Vector3.one);
-
-        public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; normals = new Vector3[0]; }
-
-        public void RecalculateBounds()
-        {
-            if (vertices.Length == 0) { bounds = new Bounds(); return; }
-            Bounds b = new Bounds(vertices[0], Vector3.zero);
-            foreach (Vector3 v in vertices) b.Encapsulate(v);
-            bounds = b;
-        }
-
-        public void RecalculateNormals() { normals = new Vector3[vertices.Length]; }
     }
 
     public sealed class MeshFilter : Component
@@ -92,7 +65,6 @@ namespace UnityEngine
     {
         public bool enabled = true;
         private Material[] m_shared = new Material[0];
-        private MaterialPropertyBlock m_block;
         private MaterialPropertyBlock[] m_blocks = new MaterialPropertyBlock[0];
 
         // The copies this renderer made itself; per instance (readonly: not copied by Instantiate), so a clone makes its own.
@@ -119,11 +91,6 @@ namespace UnityEngine
 
         public Material material { get { Material[] all = materials; return all.Length > 0 ? all[0] : null; } set { materials = new[] { value }; } }
 
-        public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
-        public bool HasPropertyBlock() { return m_block != null || m_blocks.Any(b => b != null); }
-        public void SetPropertyBlock(MaterialPropertyBlock properties) { m_block = Copy(properties); }
-        public void GetPropertyBlock(MaterialPropertyBlock dest) { if (m_block != null) m_block.CopyTo(dest); else dest.Clear(); }
-
         public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex)
         {
             if (materialIndex >= m_blocks.Length) Array.Resize(ref m_blocks, materialIndex + 1);
@@ -143,7 +110,6 @@ namespace UnityEngine
 
     public class SkinnedMeshRenderer : Renderer
     {
-        public Mesh sharedMesh;
     }
 
     public sealed class SpriteRenderer : Renderer
@@ -152,12 +118,8 @@ namespace UnityEngine
         public Color color = Color.white;
     }
 
-    public class LineRenderer : Renderer { }
-
     public sealed class Camera : Behaviour
     {
-        public float fieldOfView = 60f;
-
         /// <summary>The first enabled camera tagged MainCamera.</summary>
         public static Camera main
         {
@@ -175,20 +137,6 @@ namespace UnityEngine
 
     public sealed class Canvas : Behaviour
     {
-        public int sortingOrder;
-    }
-
-    public sealed class CanvasGroup : Behaviour
-    {
-        public float alpha = 1f;
-        public bool interactable = true;
-        public bool blocksRaycasts = true;
-    }
-
-    public sealed class Light : Behaviour
-    {
-        public Color color = Color.white;
-        public float intensity = 1f;
     }
 
     /// <summary>Scene-view drawing: nothing is drawn here.</summary>
@@ -199,8 +147,6 @@ namespace UnityEngine
         public static void DrawRay(Vector3 from, Vector3 direction) { }
         public static void DrawSphere(Vector3 center, float radius) { }
         public static void DrawWireSphere(Vector3 center, float radius) { }
-        public static void DrawCube(Vector3 center, Vector3 size) { }
-        public static void DrawWireCube(Vector3 center, Vector3 size) { }
         public static void DrawIcon(Vector3 center, string name, bool allowScaling) { }
     }
 

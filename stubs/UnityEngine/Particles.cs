@@ -1,4 +1,4 @@
-// Stand-in for Unity's particle systems (UnityEngine): no particles are drawn; a system keeps its settings and whether it plays.
+// Stand-in for Unity's particle systems (UnityEngine): no particles are drawn; a system keeps its sizes and rates (no colours) and whether it plays.
 namespace UnityEngine
 {
     public sealed class ParticleSystem : Component
@@ -10,14 +10,11 @@ namespace UnityEngine
             public static implicit operator MinMaxCurve(float constant) { return new MinMaxCurve(constant); }
         }
 
+        /// <summary>Nothing reads a colour back, so none is kept.</summary>
         public struct MinMaxGradient
         {
-            public Color color;
-            public Gradient gradient;
-            public MinMaxGradient(Color color) { this.color = color; gradient = null; }
-            public MinMaxGradient(Gradient gradient) { color = Color.white; this.gradient = gradient; }
-            public static implicit operator MinMaxGradient(Color color) { return new MinMaxGradient(color); }
-            public static implicit operator MinMaxGradient(Gradient gradient) { return new MinMaxGradient(gradient); }
+            public static implicit operator MinMaxGradient(Color color) { return new MinMaxGradient(); }
+            public static implicit operator MinMaxGradient(Gradient gradient) { return new MinMaxGradient(); }
         }
 
         /// <summary>The modules write through to their system, as Unity's do.</summary>
@@ -26,7 +23,6 @@ namespace UnityEngine
             internal ParticleSystem m_system;
             public MinMaxCurve startSize { get { return m_system.m_startSize; } set { m_system.m_startSize = value; } }
             public MinMaxGradient startColor { get { return m_system.m_startColor; } set { m_system.m_startColor = value; } }
-            public bool loop { get { return m_system.m_loop; } set { m_system.m_loop = value; } }
             public bool playOnAwake { get { return m_system.m_playOnAwake; } set { m_system.m_playOnAwake = value; } }
         }
 
@@ -34,24 +30,19 @@ namespace UnityEngine
         {
             internal ParticleSystem m_system;
             public MinMaxCurve rateOverTime { get { return m_system.m_rateOverTime; } set { m_system.m_rateOverTime = value; } }
-            public bool enabled { get { return m_system.m_emissionEnabled; } set { m_system.m_emissionEnabled = value; } }
         }
 
         public struct ColorOverLifetimeModule
         {
             internal ParticleSystem m_system;
             public MinMaxGradient color { get { return m_system.m_colorOverLifetime; } set { m_system.m_colorOverLifetime = value; } }
-            public bool enabled { get { return m_system.m_colorOverLifetimeEnabled; } set { m_system.m_colorOverLifetimeEnabled = value; } }
         }
 
         internal MinMaxCurve m_startSize = 1f;
         internal MinMaxGradient m_startColor = Color.white;
-        internal bool m_loop = true;
         internal bool m_playOnAwake = true;
         internal MinMaxCurve m_rateOverTime = 10f;
-        internal bool m_emissionEnabled = true;
         internal MinMaxGradient m_colorOverLifetime = Color.white;
-        internal bool m_colorOverLifetimeEnabled;
 
         private bool? m_played; // null until Play or Stop: playing on awake until then
 

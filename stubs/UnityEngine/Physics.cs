@@ -7,8 +7,6 @@ namespace UnityEngine
 {
     public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
 
-    public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
-
     public struct RaycastHit
     {
         public Vector3 point { get; set; }
@@ -16,7 +14,6 @@ namespace UnityEngine
         public float distance { get; set; }
         public Collider collider { get; internal set; }
         public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
     }
 
     /// <summary>A collider's shape in world space: a box with its own rotation, or a sphere.</summary>
@@ -155,7 +152,6 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh;
-        public bool convex;
 
         internal override Shape shape
         {
@@ -206,7 +202,7 @@ namespace UnityEngine
         }
     }
 
-    public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
+    public enum CollisionFlags { None = 0, Below = 4 }
 
     public sealed class Rigidbody : Component
     {
@@ -219,9 +215,6 @@ namespace UnityEngine
         public bool useGravity = true;
         private Vector3 m_acceleration;
         private Vector3 m_velocityChange;
-
-        public Vector3 position { get { return transform.position; } set { transform.position = value; } }
-        public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 
         public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
 
@@ -256,13 +249,10 @@ namespace UnityEngine
     {
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
         public const int DefaultRaycastLayers = ~(1 << 2);
-        public const int AllLayers = ~0;
 
         /// <summary>Pairs of colliders overlapping at the last step, for OnTriggerEnter/OnTriggerExit.</summary>
         private static HashSet<(Collider, Collider)> s_touching = new HashSet<(Collider, Collider)>();
 
-        public static bool Raycast(Vector3 origin, Vector3 direction) { return Raycast(origin, direction, out _, Mathf.Infinity, DefaultRaycastLayers); }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) { return Raycast(origin, direction, out _, maxDistance, DefaultRaycastLayers); }
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) { return Raycast(origin, direction, out _, maxDistance, layerMask); }
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) { return Raycast(origin, direction, out hitInfo, Mathf.Infinity, DefaultRaycastLayers); }
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) { return Raycast(origin, direction, out hitInfo, maxDistance, DefaultRaycastLayers); }
