@@ -5,8 +5,8 @@ namespace Cinemachine
 {
     public class CinemachineImpulseSource : MonoBehaviour
     {
-        // Cinemachine hands an impulse to listeners on the cameras; the port has none, so the
-        // impulse's only trace is this count, for the host and tests to read.
+        // Cinemachine hands an impulse to listeners on the cameras; there are none here, so the
+        // impulse's only trace is this count, for the tests to read.
         public int ImpulseCount { get; private set; }
 
         public void GenerateImpulse()

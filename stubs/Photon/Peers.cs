@@ -1,5 +1,4 @@
 // Stand-in for the other clients of a Photon room (no PUN type): peers made by the host's `peer` commands and by tests.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Photon.Realtime;
@@ -17,7 +16,6 @@ namespace Photon.Pun
     public sealed class Peer
     {
         private readonly List<ReceivedRpc> m_received = new List<ReceivedRpc>();
-        private readonly Dictionary<PhotonView, object[]> m_streams = new Dictionary<PhotonView, object[]>();
 
         internal Peer(Player player, Room room)
         {
@@ -75,38 +73,15 @@ namespace Photon.Pun
             PhotonNetwork.SendPeerRpc(this, view, methodName, target, parameters);
         }
 
-        /// <summary>
-        /// The values this peer's copy of its view writes at the next send tick, read here by the
-        /// observed components. Without them, each tick the observed components write as the
-        /// owner (IsMine answering true) and read that back.
-        /// </summary>
-        public void Stream(PhotonView view, params object[] values)
-        {
-            if (view.Owner != Player) throw new ArgumentException(view + " is not owned by " + Name + ".");
-            m_streams[view] = values;
-        }
-
         /// <summary>Leaves the room: its objects are destroyed here and OnPlayerLeftRoom called, next frame.</summary>
         public void Leave()
         {
             if (InRoom) PhotonNetwork.LeavePeer(this);
         }
 
-        internal object[] TakeStream(PhotonView view)
-        {
-            if (!m_streams.TryGetValue(view, out object[] values)) return null;
-            m_streams.Remove(view);
-            return values;
-        }
-
         internal void Receive(int viewId, string method, object[] args, Player sender)
         {
             m_received.Add(new ReceivedRpc(viewId, method, args, sender));
-        }
-
-        public override string ToString()
-        {
-            return "Peer " + Player;
         }
     }
 

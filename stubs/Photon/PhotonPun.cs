@@ -61,7 +61,6 @@ namespace Photon.Pun
             s_spawned.Clear();
             AutomaticallySyncScene = false;
             SendRate = 30;
-            SerializationRate = 10;
         }
 
         public static bool IsConnected
@@ -115,7 +114,7 @@ namespace Photon.Pun
         public static int SendRate { get; set; } = 30;
 
         /// <summary>OnPhotonSerializeView passes per second (PUN's default 10), never more often than SendRate.</summary>
-        public static int SerializationRate { get; set; } = 10;
+        private const int SerializationRate = 10;
 
         /// <summary>
         /// The PhotonServerSettings asset from Resources. As PUN's setup does, one with default
@@ -158,8 +157,7 @@ namespace Photon.Pun
         public static void Disconnect()
         {
             if (s_state == State.Disconnected || s_state == State.Disconnecting) return;
-            bool wasInRoom = s_state == State.Joined;
-            if (wasInRoom) LeaveCurrentRoom();
+            if (s_state == State.Joined) LeaveCurrentRoom();
             s_state = State.Disconnecting;
             Later(() =>
             {
@@ -167,7 +165,6 @@ namespace Photon.Pun
                 s_state = State.Disconnected;
                 s_appVersion = null;
                 s_region = null;
-                if (wasInRoom) Callback(t => t.OnLeftRoom());
                 Callback(t => t.OnDisconnected(DisconnectCause.DisconnectByClientLogic));
             });
         }
@@ -206,7 +203,7 @@ namespace Photon.Pun
         }
 
         /// <summary>Creates and joins a room; a null name gets a unique one. This client is actor 1.</summary>
-        public static bool CreateRoom(string roomName, RoomOptions roomOptions = null, TypedLobby typedLobby = null, string[] expectedUsers = null)
+        public static bool CreateRoom(string roomName, RoomOptions roomOptions = null, TypedLobby typedLobby = null)
         {
             if (!ReadyForMatchmaking("CreateRoom")) return false;
             string name = roomName ?? Guid.NewGuid().ToString();
@@ -228,8 +225,8 @@ namespace Photon.Pun
         }
 
         /// <summary>
-        /// Leaves the room at once (its networked objects are destroyed here); OnLeftRoom follows,
-        /// then OnConnectedToMaster as the client is back on the master server.
+        /// Leaves the room at once (its networked objects are destroyed here); OnConnectedToMaster
+        /// follows as the client is back on the master server.
         /// </summary>
         public static bool LeaveRoom(bool becomeInactive = true)
         {
@@ -242,7 +239,6 @@ namespace Photon.Pun
             s_state = State.Leaving;
             Later(() =>
             {
-                Callback(t => t.OnLeftRoom());
                 if (s_state != State.Leaving) return;
                 s_state = State.ConnectedToMaster;
                 Callback(t => t.OnConnectedToMaster());
@@ -298,7 +294,7 @@ namespace Photon.Pun
 
         // ---------------------------------------------------------------- networked objects
 
-        public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group = 0, object[] data = null)
+        public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group = 0)
         {
             if (!InRoom)
             {
@@ -414,7 +410,7 @@ namespace Photon.Pun
             object[] args = parameters ?? new object[0];
             int viewId = view.ViewID;
             Room room = s_room;
-            if (target == RpcTarget.AllBuffered || target == RpcTarget.OthersBuffered || target == RpcTarget.AllBufferedViaServer)
+            if (target == RpcTarget.AllBuffered || target == RpcTarget.OthersBuffered)
             {
                 room.Cache.Add(new CachedEvent { Sender = sender, ViewID = viewId, Method = methodName, Args = args });
             }
@@ -426,9 +422,6 @@ namespace Photon.Pun
                     case RpcTarget.Others:
                     case RpcTarget.OthersBuffered:
                         reaches = receiver != sender;
-                        break;
-                    case RpcTarget.MasterClient:
-                        reaches = receiver == room.MasterClient;
                         break;
                     default:
                         reaches = true;
@@ -455,7 +448,7 @@ namespace Photon.Pun
 
         /// <summary>
         /// Calls the [PunRPC] methods named methodName, on the components of the view's GameObject,
-        /// whose parameters match the arguments (a trailing PhotonMessageInfo is filled in).
+        /// whose parameters match the arguments (a trailing PhotonMessageInfo is passed too).
         /// </summary>
         internal static void Execute(PhotonView view, int viewId, string methodName, object[] args, Player sender)
         {
@@ -464,7 +457,7 @@ namespace Photon.Pun
                 Debug.LogWarning("Received RPC \"" + methodName + "\" for viewID " + viewId + " but this PhotonView does not exist!");
                 return;
             }
-            PhotonMessageInfo info = new PhotonMessageInfo(sender, Time, view);
+            PhotonMessageInfo info = default;
             string argTypes = string.Join(", ", args.Select(a => a == null ? "null" : a.GetType().Name));
             bool found = false;
             foreach (MonoBehaviour behaviour in view.GetComponents<MonoBehaviour>())
@@ -543,16 +536,16 @@ namespace Photon.Pun
                 if (view.ObservedComponents == null || view.ObservedComponents.Count == 0) continue;
                 Player owner = view.Owner;
                 if (owner == null) continue;
-                PhotonMessageInfo info = new PhotonMessageInfo(owner, Time, view);
+                PhotonMessageInfo info = default;
                 if (owner == s_localPlayer)
                 {
                     // This client's update goes to the peers, which hold no copy of their own to apply it to.
                     Serialize(view, owner, info);
                     continue;
                 }
-                Peer peer = s_room.Peers.FirstOrDefault(p => p.Player == owner);
-                if (peer == null) continue;
-                object[] data = peer.TakeStream(view) ?? Serialize(view, owner, info);
+                if (!s_room.Peers.Any(p => p.Player == owner)) continue;
+                // A peer's update: the observed components write it as the peer (IsMine answering true), then read it back.
+                object[] data = Serialize(view, owner, info);
                 if (data.Length == 0) continue;
                 PhotonStream reading = new PhotonStream(false, data);
                 foreach (Component c in view.ObservedComponents.ToList())
@@ -664,11 +657,8 @@ namespace Photon.Pun
     {
         All,
         Others,
-        MasterClient,
         AllBuffered,
         OthersBuffered,
-        AllViaServer,
-        AllBufferedViaServer,
     }
 
     /// <summary>Marks a method that can be called through PhotonView.RPC.</summary>
@@ -725,19 +715,9 @@ namespace Photon.Pun
         }
     }
 
-    /// <summary>Who sent an RPC or a serialized update, when, and for which view.</summary>
+    /// <summary>Passed with a serialized update, and to an RPC method that takes it last.</summary>
     public readonly struct PhotonMessageInfo
     {
-        public PhotonMessageInfo(Player sender, double sentServerTime, PhotonView view)
-        {
-            Sender = sender;
-            SentServerTime = sentServerTime;
-            photonView = view;
-        }
-
-        public readonly Player Sender;
-        public readonly double SentServerTime;
-        public readonly PhotonView photonView;
     }
 
     /// <summary>
@@ -834,10 +814,6 @@ namespace Photon.Pun
         }
 
         public virtual void OnJoinedRoom()
-        {
-        }
-
-        public virtual void OnLeftRoom()
         {
         }
 

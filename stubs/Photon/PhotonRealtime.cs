@@ -25,11 +25,9 @@ namespace Photon.Realtime
 
         public int ActorNumber { get; internal set; }
 
-        public string NickName { get; set; }
+        public string NickName { get; }
 
         public Hashtable CustomProperties { get; } = new Hashtable();
-
-        public bool IsMasterClient => m_room != null && m_room.MasterClient == this;
 
         /// <summary>Each key is set; a null value removes its key.</summary>
         public bool SetCustomProperties(Hashtable propertiesToSet)
@@ -78,8 +76,6 @@ namespace Photon.Realtime
         public string Name { get; }
 
         public Dictionary<int, Player> Players { get; } = new Dictionary<int, Player>();
-
-        public int PlayerCount => Players.Count;
 
         /// <summary>0 means no limit.</summary>
         public byte MaxPlayers { get; }
@@ -168,10 +164,6 @@ namespace Photon.Realtime
 
     public enum DisconnectCause
     {
-        None,
-        ExceptionOnConnect,
-        ServerTimeout,
-        ClientTimeout,
         DisconnectByClientLogic,
     }
 }

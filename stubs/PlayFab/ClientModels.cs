@@ -1,5 +1,4 @@
 // Stand-in for the PlayFab client SDK's request and result models (PlayFab.ClientModels): the fields the game's calls use.
-using System;
 using System.Collections.Generic;
 
 namespace PlayFab.ClientModels
@@ -21,9 +20,6 @@ namespace PlayFab.ClientModels
     public class LoginResult
     {
         public string PlayFabId;
-        public string SessionTicket;
-        public bool NewlyCreated;
-        public DateTime? LastLoginTime;
     }
 
     public class RegisterPlayFabUserRequest
@@ -39,7 +35,6 @@ namespace PlayFab.ClientModels
     public class RegisterPlayFabUserResult
     {
         public string PlayFabId;
-        public string SessionTicket;
         public string Username;
     }
 
@@ -47,16 +42,10 @@ namespace PlayFab.ClientModels
     {
         public bool GetUserAccountInfo;
         public bool GetUserData;
-        public List<string> UserDataKeys;
-        public bool GetPlayerStatistics;
-        public List<string> PlayerStatisticNames;
-        public bool GetTitleData;
-        public List<string> TitleDataKeys;
     }
 
     public class GetPlayerCombinedInfoRequest
     {
-        public string PlayFabId;
         public GetPlayerCombinedInfoRequestParams InfoRequestParameters;
     }
 
@@ -64,9 +53,6 @@ namespace PlayFab.ClientModels
     {
         public UserAccountInfo AccountInfo;
         public Dictionary<string, UserDataRecord> UserData;
-        public uint UserDataVersion;
-        public List<StatisticValue> PlayerStatistics;
-        public Dictionary<string, string> TitleData;
     }
 
     public class GetPlayerCombinedInfoResult
@@ -75,72 +61,40 @@ namespace PlayFab.ClientModels
         public GetPlayerCombinedInfoResultPayload InfoResultPayload;
     }
 
-    public class UserTitleInfo
-    {
-        public string DisplayName;
-        public DateTime Created;
-        public DateTime? FirstLogin;
-        public DateTime? LastLogin;
-    }
-
-    public class UserPrivateAccountInfo
-    {
-        public string Email;
-    }
-
     public class UserAccountInfo
     {
         public string PlayFabId;
         public string Username;
-        public DateTime Created;
-        public UserTitleInfo TitleInfo;
-        public UserPrivateAccountInfo PrivateInfo;
-    }
-
-    public enum UserDataPermission
-    {
-        Private,
-        Public
     }
 
     public class UserDataRecord
     {
         public string Value;
-        public DateTime LastUpdated;
-        public UserDataPermission? Permission;
     }
 
     public class GetUserDataRequest
     {
         public string PlayFabId;
         public List<string> Keys;
-        public uint? IfChangedFromDataVersion;
     }
 
     public class GetUserDataResult
     {
         public Dictionary<string, UserDataRecord> Data;
-        public uint DataVersion;
     }
 
     public class UpdateUserDataRequest
     {
         public Dictionary<string, string> Data;
-        public List<string> KeysToRemove;
-        public UserDataPermission? Permission;
     }
 
     public class UpdateUserDataResult
     {
-        public uint DataVersion;
     }
 
     public class GetAccountInfoRequest
     {
-        public string PlayFabId;
         public string Username;
-        public string Email;
-        public string TitleDisplayName;
     }
 
     public class GetAccountInfoResult
@@ -165,26 +119,16 @@ namespace PlayFab.ClientModels
 
     public class UpdateUserTitleDisplayNameResult
     {
-        public string DisplayName;
-    }
-
-    public class StatisticNameVersion
-    {
-        public string StatisticName;
-        public uint Version;
     }
 
     public class GetPlayerStatisticsRequest
     {
-        public List<string> StatisticNames;
-        public List<StatisticNameVersion> StatisticNameVersions;
     }
 
     public class StatisticValue
     {
         public string StatisticName;
         public int Value;
-        public uint Version;
     }
 
     public class GetPlayerStatisticsResult
@@ -196,40 +140,30 @@ namespace PlayFab.ClientModels
     {
         public bool ShowDisplayName;
         public bool ShowStatistics;
-        public bool ShowCreated;
-        public bool ShowLastLogin;
     }
 
     public class StatisticModel
     {
         public string Name;
         public int Value;
-        public int Version;
     }
 
     public class PlayerProfileModel
     {
-        public string PlayerId;
-        public string TitleId;
         public string DisplayName;
-        public DateTime? Created;
-        public DateTime? LastLogin;
         public List<StatisticModel> Statistics;
     }
 
     public class GetLeaderboardAroundPlayerRequest
     {
         public string StatisticName;
-        public string PlayFabId;
         public int? MaxResultsCount;
         public PlayerProfileViewConstraints ProfileConstraints;
-        public int? Version;
     }
 
     public class PlayerLeaderboardEntry
     {
         public string PlayFabId;
-        public string DisplayName;
         public int StatValue;
         public int Position;
         public PlayerProfileModel Profile;
@@ -238,8 +172,6 @@ namespace PlayFab.ClientModels
     public class GetLeaderboardAroundPlayerResult
     {
         public List<PlayerLeaderboardEntry> Leaderboard;
-        public int Version;
-        public DateTime? NextReset;
     }
 
     public class ExecuteCloudScriptRequest
@@ -249,26 +181,7 @@ namespace PlayFab.ClientModels
         public bool? GeneratePlayStreamEvent;
     }
 
-    public class ScriptExecutionError
-    {
-        public string Error;
-        public string Message;
-        public string StackTrace;
-    }
-
-    public class LogStatement
-    {
-        public string Level;
-        public string Message;
-        public object Data;
-    }
-
     public class ExecuteCloudScriptResult
     {
-        public string FunctionName;
-        public object FunctionResult;
-        public ScriptExecutionError Error;
-        public List<LogStatement> Logs;
-        public double ExecutionTimeSeconds;
     }
 }

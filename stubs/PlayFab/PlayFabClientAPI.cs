@@ -1,6 +1,5 @@
 // Stand-in for the PlayFab client SDK (PlayFab): PlayFabSettings and PlayFabClientAPI with the calls the game makes, answered by the local title in PlayFabTitle, each callback on the next frame.
 using System;
-using System.Collections.Generic;
 using PlayFab.ClientModels;
 
 namespace PlayFab
@@ -19,40 +18,40 @@ namespace PlayFab
         /// <summary>Drops the session, as the SDK's call of that name does.</summary>
         public static void ForgetAllCredentials() => PlayFabTitle.SessionPlayFabId = null;
 
-        public static void LoginWithPlayFab(LoginWithPlayFabRequest request, Action<LoginResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+        public static void LoginWithPlayFab(LoginWithPlayFabRequest request, Action<LoginResult> resultCallback, Action<PlayFabError> errorCallback)
             => Login("/Client/LoginWithPlayFab", () => PlayFabTitle.LoginWithPlayFab(request), resultCallback, errorCallback, r => r.PlayFabId);
 
-        public static void LoginWithEmailAddress(LoginWithEmailAddressRequest request, Action<LoginResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+        public static void LoginWithEmailAddress(LoginWithEmailAddressRequest request, Action<LoginResult> resultCallback, Action<PlayFabError> errorCallback)
             => Login("/Client/LoginWithEmailAddress", () => PlayFabTitle.LoginWithEmailAddress(request), resultCallback, errorCallback, r => r.PlayFabId);
 
-        public static void RegisterPlayFabUser(RegisterPlayFabUserRequest request, Action<RegisterPlayFabUserResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+        public static void RegisterPlayFabUser(RegisterPlayFabUserRequest request, Action<RegisterPlayFabUserResult> resultCallback, Action<PlayFabError> errorCallback)
             => Login("/Client/RegisterPlayFabUser", () => PlayFabTitle.RegisterPlayFabUser(request), resultCallback, errorCallback, r => r.PlayFabId);
 
-        public static void GetPlayerCombinedInfo(GetPlayerCombinedInfoRequest request, Action<GetPlayerCombinedInfoResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+        public static void GetPlayerCombinedInfo(GetPlayerCombinedInfoRequest request, Action<GetPlayerCombinedInfoResult> resultCallback, Action<PlayFabError> errorCallback)
             => Call("/Client/GetPlayerCombinedInfo", me => PlayFabTitle.GetPlayerCombinedInfo(me, request), resultCallback, errorCallback);
 
-        public static void GetUserData(GetUserDataRequest request, Action<GetUserDataResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+        public static void GetUserData(GetUserDataRequest request, Action<GetUserDataResult> resultCallback, Action<PlayFabError> errorCallback)
             => Call("/Client/GetUserData", me => PlayFabTitle.GetUserData(me, request), resultCallback, errorCallback);
 
-        public static void UpdateUserData(UpdateUserDataRequest request, Action<UpdateUserDataResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+        public static void UpdateUserData(UpdateUserDataRequest request, Action<UpdateUserDataResult> resultCallback, Action<PlayFabError> errorCallback)
             => Call("/Client/UpdateUserData", me => PlayFabTitle.UpdateUserData(me, request), resultCallback, errorCallback);
 
-        public static void GetAccountInfo(GetAccountInfoRequest request, Action<GetAccountInfoResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+        public static void GetAccountInfo(GetAccountInfoRequest request, Action<GetAccountInfoResult> resultCallback, Action<PlayFabError> errorCallback)
             => Call("/Client/GetAccountInfo", me => PlayFabTitle.GetAccountInfo(me, request), resultCallback, errorCallback);
 
-        public static void GetTitleData(GetTitleDataRequest request, Action<GetTitleDataResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+        public static void GetTitleData(GetTitleDataRequest request, Action<GetTitleDataResult> resultCallback, Action<PlayFabError> errorCallback)
             => Call("/Client/GetTitleData", me => PlayFabTitle.GetTitleData(request), resultCallback, errorCallback);
 
-        public static void UpdateUserTitleDisplayName(UpdateUserTitleDisplayNameRequest request, Action<UpdateUserTitleDisplayNameResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+        public static void UpdateUserTitleDisplayName(UpdateUserTitleDisplayNameRequest request, Action<UpdateUserTitleDisplayNameResult> resultCallback, Action<PlayFabError> errorCallback)
             => Call("/Client/UpdateUserTitleDisplayName", me => PlayFabTitle.UpdateUserTitleDisplayName(me, request), resultCallback, errorCallback);
 
-        public static void GetPlayerStatistics(GetPlayerStatisticsRequest request, Action<GetPlayerStatisticsResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+        public static void GetPlayerStatistics(GetPlayerStatisticsRequest request, Action<GetPlayerStatisticsResult> resultCallback, Action<PlayFabError> errorCallback)
             => Call("/Client/GetPlayerStatistics", me => PlayFabTitle.GetPlayerStatistics(me, request), resultCallback, errorCallback);
 
-        public static void GetLeaderboardAroundPlayer(GetLeaderboardAroundPlayerRequest request, Action<GetLeaderboardAroundPlayerResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+        public static void GetLeaderboardAroundPlayer(GetLeaderboardAroundPlayerRequest request, Action<GetLeaderboardAroundPlayerResult> resultCallback, Action<PlayFabError> errorCallback)
             => Call("/Client/GetLeaderboardAroundPlayer", me => PlayFabTitle.GetLeaderboardAroundPlayer(me, request), resultCallback, errorCallback);
 
-        public static void ExecuteCloudScript(ExecuteCloudScriptRequest request, Action<ExecuteCloudScriptResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+        public static void ExecuteCloudScript(ExecuteCloudScriptRequest request, Action<ExecuteCloudScriptResult> resultCallback, Action<PlayFabError> errorCallback)
             => Call("/Client/ExecuteCloudScript", me => PlayFabCloudScript.Execute(me, request), resultCallback, errorCallback);
 
         /// <summary>A call that needs no session; a successful answer starts the session for the player it names, when it arrives.</summary>
@@ -83,7 +82,7 @@ namespace PlayFab
             {
                 string me = PlayFabTitle.SessionPlayFabId;
                 if (me == null)
-                    throw new PlayFabTitle.Failure(PlayFabErrorCode.NotAuthenticated, 401, "Must be logged in to call this method");
+                    throw new PlayFabTitle.Failure(PlayFabErrorCode.NotAuthenticated, "Must be logged in to call this method");
                 result = handler(me);
             }
             catch (PlayFabTitle.Failure failure)
@@ -99,8 +98,6 @@ namespace PlayFab
             var error = new PlayFabError
             {
                 ApiEndpoint = endpoint,
-                HttpCode = failure.HttpCode,
-                HttpStatus = failure.HttpCode == 401 ? "Unauthorized" : failure.HttpCode == 404 ? "NotFound" : "BadRequest",
                 Error = failure.Code,
                 ErrorMessage = failure.Message,
                 ErrorDetails = failure.Details,

@@ -1,7 +1,6 @@
 // Stand-in for the title's CloudScript (PlayFab): the handlers ExecuteCloudScript runs on the logged-in player (UpdateBestTimes, SetRaceComplete, SetRaceStats, UpdatePlayerMoodleData, AfterRegistration).
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Globalization;
 using System.Text.Json;
 using PlayFab.ClientModels;
@@ -10,7 +9,7 @@ namespace PlayFab
 {
     /// <summary>
     /// Runs a handler by FunctionName with FunctionParameter (any object; its public members are read as JSON).
-    /// As on the service, a handler's own failure and an unknown name come back in the result's Error, not as a PlayFabError.
+    /// A handler's own failure and an unknown name change nothing and, as on the service, are not a PlayFabError.
     /// </summary>
     internal static class PlayFabCloudScript
     {
@@ -22,11 +21,10 @@ namespace PlayFab
         internal static ExecuteCloudScriptResult Execute(string me, ExecuteCloudScriptRequest request)
         {
             if (string.IsNullOrEmpty(request.FunctionName))
-                throw new PlayFabTitle.Failure(PlayFabErrorCode.InvalidParams, 400, "Invalid input parameters",
+                throw new PlayFabTitle.Failure(PlayFabErrorCode.InvalidParams, "Invalid input parameters",
                     new Dictionary<string, List<string>> { { "FunctionName", new List<string> { "The FunctionName field is required." } } });
 
-            var watch = Stopwatch.StartNew();
-            var result = new ExecuteCloudScriptResult { FunctionName = request.FunctionName, Logs = new List<LogStatement>() };
+            var result = new ExecuteCloudScriptResult();
             var store = PlayFabTitle.Load();
             var player = PlayFabTitle.Player(store, me);
             JsonElement args = Arguments(request.FunctionParameter);
@@ -44,27 +42,20 @@ namespace PlayFab
                         AddWithYearly(player, RequiredString(args, "statName"));
                         break;
                     case "UpdatePlayerMoodleData":
-                        PlayFabTitle.WriteUserData(player, new Dictionary<string, string> { { "moodleUsername", RequiredString(args, "moodleUsername") } }, false);
+                        PlayFabTitle.WriteUserData(player, new Dictionary<string, string> { { "moodleUsername", RequiredString(args, "moodleUsername") } });
                         break;
                     case "AfterRegistration":
                         AfterRegistration(store, player, RequiredString(args, "referrerId"));
                         break;
                     default:
-                        result.Error = new ScriptExecutionError
-                        {
-                            Error = "CloudScriptNotFound",
-                            Message = "No function named " + request.FunctionName + " was found to execute",
-                        };
                         return result;
                 }
             }
-            catch (ScriptError e)
+            catch (ScriptError)
             {
-                result.Error = new ScriptExecutionError { Error = "JavascriptException", Message = e.Message, StackTrace = "at handlers." + request.FunctionName };
                 return result;
             }
             PlayFabTitle.Save(store);
-            result.ExecutionTimeSeconds = watch.Elapsed.TotalSeconds;
             return result;
         }
 
@@ -118,7 +109,7 @@ namespace PlayFab
             var values = new Dictionary<string, string>();
             KeepBest(player, track + "_bestLapTime", lap, values);
             KeepBest(player, track + "_bestRaceTime", race, values);
-            PlayFabTitle.WriteUserData(player, values, false);
+            PlayFabTitle.WriteUserData(player, values);
         }
 
         static void KeepBest(PlayFabTitle.Account player, string key, float time, Dictionary<string, string> values)

@@ -7,11 +7,8 @@ namespace PlayFab
     /// <summary>The codes the stand-in answers with or the game switches on; numbers as the service documents them.</summary>
     public enum PlayFabErrorCode
     {
-        Unknown = 1,
-        Success = 0,
         InvalidParams = 1000,
         AccountNotFound = 1001,
-        AccountBanned = 1002,
         InvalidUsernameOrPassword = 1003,
         InvalidTitleId = 1004,
         InvalidEmailAddress = 1005,
@@ -30,14 +27,9 @@ namespace PlayFab
     public class PlayFabError
     {
         public string ApiEndpoint;
-        public int HttpCode;
-        public string HttpStatus;
         public PlayFabErrorCode Error;
         public string ErrorMessage;
         public Dictionary<string, List<string>> ErrorDetails;
-        public object CustomData;
-
-        public override string ToString() => GenerateErrorReport();
 
         /// <summary>The endpoint and message, then one line per detail, as the SDK prints them.</summary>
         public string GenerateErrorReport()

@@ -22,13 +22,11 @@ namespace PlayFab
         internal sealed class Failure : Exception
         {
             public readonly PlayFabErrorCode Code;
-            public readonly int HttpCode;
             public readonly Dictionary<string, List<string>> Details;
 
-            public Failure(PlayFabErrorCode code, int httpCode, string message, Dictionary<string, List<string>> details = null) : base(message)
+            public Failure(PlayFabErrorCode code, string message, Dictionary<string, List<string>> details = null) : base(message)
             {
                 Code = code;
-                HttpCode = httpCode;
                 Details = details;
             }
         }
@@ -50,9 +48,6 @@ namespace PlayFab
             public string PasswordSalt { get; set; }
             public string PasswordHash { get; set; }
             public string DisplayName { get; set; }
-            public DateTime Created { get; set; }
-            public DateTime? LastLogin { get; set; }
-            public uint DataVersion { get; set; }
             public Dictionary<string, DataEntry> UserData { get; set; } = new Dictionary<string, DataEntry>();
             public Dictionary<string, Statistic> Statistics { get; set; } = new Dictionary<string, Statistic>();
         }
@@ -60,14 +55,11 @@ namespace PlayFab
         internal sealed class DataEntry
         {
             public string Value { get; set; }
-            public DateTime LastUpdated { get; set; }
-            public bool Public { get; set; }
         }
 
         internal sealed class Statistic
         {
             public int Value { get; set; }
-            public uint Version { get; set; }
             /// <summary>When the value last changed; among equal values the earlier one ranks higher.</summary>
             public DateTime Updated { get; set; }
         }
@@ -125,10 +117,10 @@ namespace PlayFab
         // ---- failures ----
 
         static Failure InvalidParams(string field, string message)
-            => new Failure(PlayFabErrorCode.InvalidParams, 400, "Invalid input parameters",
+            => new Failure(PlayFabErrorCode.InvalidParams, "Invalid input parameters",
                 new Dictionary<string, List<string>> { { field, new List<string> { message } } });
 
-        static Failure AccountNotFound() => new Failure(PlayFabErrorCode.AccountNotFound, 400, "User not found");
+        static Failure AccountNotFound() => new Failure(PlayFabErrorCode.AccountNotFound, "User not found");
 
         // ---- checks ----
 
@@ -136,11 +128,11 @@ namespace PlayFab
         {
             string titleId = string.IsNullOrEmpty(requestTitleId) ? PlayFabSettings.TitleId : requestTitleId;
             if (string.IsNullOrEmpty(titleId))
-                throw new Failure(PlayFabErrorCode.InvalidTitleId, 400, "Must be a valid title id");
+                throw new Failure(PlayFabErrorCode.InvalidTitleId, "Must be a valid title id");
             if (string.IsNullOrEmpty(store.TitleId))
                 store.TitleId = titleId;
             else if (!string.Equals(store.TitleId, titleId, StringComparison.OrdinalIgnoreCase))
-                throw new Failure(PlayFabErrorCode.InvalidTitleId, 400, "Invalid title id " + titleId);
+                throw new Failure(PlayFabErrorCode.InvalidTitleId, "Invalid title id " + titleId);
         }
 
         static void CheckPassword(string password)
@@ -182,23 +174,6 @@ namespace PlayFab
             => account.PasswordHash != null && CryptographicOperations.FixedTimeEquals(
                 Convert.FromBase64String(account.PasswordHash), Convert.FromBase64String(Hash(password, account.PasswordSalt)));
 
-        static LoginResult LoggedIn(Store store, Account account)
-        {
-            DateTime? previous = account.LastLogin;
-            account.LastLogin = DateTime.UtcNow;
-            Save(store);
-            return new LoginResult
-            {
-                PlayFabId = account.PlayFabId,
-                SessionTicket = NewSessionTicket(account),
-                NewlyCreated = false,
-                LastLoginTime = previous,
-            };
-        }
-
-        static string NewSessionTicket(Account account)
-            => account.PlayFabId + "-" + Convert.ToHexString(RandomNumberGenerator.GetBytes(8));
-
         // ---- authentication ----
 
         internal static LoginResult LoginWithPlayFab(LoginWithPlayFabRequest request)
@@ -210,8 +185,8 @@ namespace PlayFab
             CheckPassword(request.Password);
             var account = ByUsername(store, request.Username) ?? throw AccountNotFound();
             if (!PasswordMatches(account, request.Password))
-                throw new Failure(PlayFabErrorCode.InvalidUsernameOrPassword, 400, "Invalid username or password");
-            return LoggedIn(store, account);
+                throw new Failure(PlayFabErrorCode.InvalidUsernameOrPassword, "Invalid username or password");
+            return new LoginResult { PlayFabId = account.PlayFabId };
         }
 
         internal static LoginResult LoginWithEmailAddress(LoginWithEmailAddressRequest request)
@@ -225,8 +200,8 @@ namespace PlayFab
             CheckPassword(request.Password);
             var account = ByEmail(store, request.Email) ?? throw AccountNotFound();
             if (!PasswordMatches(account, request.Password))
-                throw new Failure(PlayFabErrorCode.InvalidEmailOrPassword, 400, "Invalid email address or password");
-            return LoggedIn(store, account);
+                throw new Failure(PlayFabErrorCode.InvalidEmailOrPassword, "Invalid email address or password");
+            return new LoginResult { PlayFabId = account.PlayFabId };
         }
 
         internal static RegisterPlayFabUserResult RegisterPlayFabUser(RegisterPlayFabUserRequest request)
@@ -251,20 +226,19 @@ namespace PlayFab
                 throw InvalidParams("DisplayName", "Display name must be between 3 and 25 characters.");
 
             if (hasUsername && ByUsername(store, request.Username) != null)
-                throw new Failure(PlayFabErrorCode.UsernameNotAvailable, 400, "Username not available",
+                throw new Failure(PlayFabErrorCode.UsernameNotAvailable, "Username not available",
                     new Dictionary<string, List<string>> { { "Username", new List<string> { "User name already exists." } } });
             if (hasEmail && ByEmail(store, request.Email) != null)
-                throw new Failure(PlayFabErrorCode.EmailAddressNotAvailable, 400, "Email address not available",
+                throw new Failure(PlayFabErrorCode.EmailAddressNotAvailable, "Email address not available",
                     new Dictionary<string, List<string>> { { "Email", new List<string> { "Email address already exists." } } });
             if (!string.IsNullOrEmpty(request.DisplayName) && DisplayNameTaken(store, request.DisplayName, null))
-                throw new Failure(PlayFabErrorCode.NameNotAvailable, 400, "Name not available");
+                throw new Failure(PlayFabErrorCode.NameNotAvailable, "Name not available");
 
             string id;
             do
                 id = Convert.ToHexString(RandomNumberGenerator.GetBytes(8));
             while (Find(store, id) != null);
             string salt = Convert.ToBase64String(RandomNumberGenerator.GetBytes(16));
-            var now = DateTime.UtcNow;
             var account = new Account
             {
                 PlayFabId = id,
@@ -273,15 +247,12 @@ namespace PlayFab
                 PasswordSalt = salt,
                 PasswordHash = Hash(request.Password, salt),
                 DisplayName = string.IsNullOrEmpty(request.DisplayName) ? null : request.DisplayName,
-                Created = now,
-                LastLogin = now,
             };
             store.Accounts.Add(account);
             Save(store);
             return new RegisterPlayFabUserResult
             {
                 PlayFabId = id,
-                SessionTicket = NewSessionTicket(account),
                 Username = account.Username,
             };
         }
@@ -291,39 +262,20 @@ namespace PlayFab
 
         // ---- account ----
 
-        static UserAccountInfo AccountInfo(Account account, bool self) => new UserAccountInfo
+        static UserAccountInfo AccountInfo(Account account) => new UserAccountInfo
         {
             PlayFabId = account.PlayFabId,
             Username = account.Username,
-            Created = account.Created,
-            TitleInfo = new UserTitleInfo
-            {
-                DisplayName = account.DisplayName,
-                Created = account.Created,
-                FirstLogin = account.Created,
-                LastLogin = account.LastLogin,
-            },
-            PrivateInfo = self ? new UserPrivateAccountInfo { Email = account.Email } : new UserPrivateAccountInfo(),
         };
 
-        /// <summary>The account named by PlayFabId, Username, Email or TitleDisplayName (the first given); the caller's own with none.</summary>
+        /// <summary>The account named by Username; the caller's own with none.</summary>
         internal static GetAccountInfoResult GetAccountInfo(string me, GetAccountInfoRequest request)
         {
             var store = Load();
-            Account account;
-            if (!string.IsNullOrEmpty(request.PlayFabId))
-                account = Find(store, request.PlayFabId);
-            else if (!string.IsNullOrEmpty(request.Username))
-                account = ByUsername(store, request.Username);
-            else if (!string.IsNullOrEmpty(request.Email))
-                account = ByEmail(store, request.Email);
-            else if (!string.IsNullOrEmpty(request.TitleDisplayName))
-                account = store.Accounts.FirstOrDefault(a => a.DisplayName != null && string.Equals(a.DisplayName, request.TitleDisplayName, StringComparison.OrdinalIgnoreCase));
-            else
-                account = Find(store, me);
+            var account = string.IsNullOrEmpty(request.Username) ? Find(store, me) : ByUsername(store, request.Username);
             if (account == null)
                 throw AccountNotFound();
-            return new GetAccountInfoResult { AccountInfo = AccountInfo(account, account.PlayFabId == me) };
+            return new GetAccountInfoResult { AccountInfo = AccountInfo(account) };
         }
 
         internal static UpdateUserTitleDisplayNameResult UpdateUserTitleDisplayName(string me, UpdateUserTitleDisplayNameRequest request)
@@ -333,100 +285,74 @@ namespace PlayFab
             if (string.IsNullOrEmpty(request.DisplayName) || request.DisplayName.Length < 3 || request.DisplayName.Length > 25)
                 throw InvalidParams("DisplayName", "Display name must be between 3 and 25 characters.");
             if (DisplayNameTaken(store, request.DisplayName, account))
-                throw new Failure(PlayFabErrorCode.NameNotAvailable, 400, "Name not available");
+                throw new Failure(PlayFabErrorCode.NameNotAvailable, "Name not available");
             account.DisplayName = request.DisplayName;
             Save(store);
-            return new UpdateUserTitleDisplayNameResult { DisplayName = account.DisplayName };
+            return new UpdateUserTitleDisplayNameResult();
         }
 
         internal static GetPlayerCombinedInfoResult GetPlayerCombinedInfo(string me, GetPlayerCombinedInfoRequest request)
         {
             var parameters = request.InfoRequestParameters ?? throw InvalidParams("InfoRequestParameters", "The InfoRequestParameters field is required.");
-            var store = Load();
-            var account = string.IsNullOrEmpty(request.PlayFabId) ? Me(store, me) : Find(store, request.PlayFabId) ?? throw AccountNotFound();
-            bool self = account.PlayFabId == me;
+            var account = Me(Load(), me);
             var payload = new GetPlayerCombinedInfoResultPayload();
             if (parameters.GetUserAccountInfo)
-                payload.AccountInfo = AccountInfo(account, self);
+                payload.AccountInfo = AccountInfo(account);
             if (parameters.GetUserData)
-            {
-                payload.UserData = UserData(account, parameters.UserDataKeys, self);
-                payload.UserDataVersion = account.DataVersion;
-            }
-            if (parameters.GetPlayerStatistics)
-                payload.PlayerStatistics = Statistics(account, parameters.PlayerStatisticNames);
-            if (parameters.GetTitleData)
-                payload.TitleData = TitleData(store, parameters.TitleDataKeys);
+                payload.UserData = UserData(account, null);
             return new GetPlayerCombinedInfoResult { PlayFabId = account.PlayFabId, InfoResultPayload = payload };
         }
 
         // ---- user data ----
 
-        /// <summary>The asked keys (all with none); another player sees only the public ones.</summary>
-        static Dictionary<string, UserDataRecord> UserData(Account account, List<string> keys, bool self)
+        /// <summary>The asked keys (all with none).</summary>
+        static Dictionary<string, UserDataRecord> UserData(Account account, List<string> keys)
         {
             var data = new Dictionary<string, UserDataRecord>();
             foreach (var pair in account.UserData)
             {
                 if (keys != null && keys.Count > 0 && !keys.Contains(pair.Key))
                     continue;
-                if (!self && !pair.Value.Public)
-                    continue;
-                data[pair.Key] = new UserDataRecord
-                {
-                    Value = pair.Value.Value,
-                    LastUpdated = pair.Value.LastUpdated,
-                    Permission = pair.Value.Public ? UserDataPermission.Public : UserDataPermission.Private,
-                };
+                data[pair.Key] = new UserDataRecord { Value = pair.Value.Value };
             }
             return data;
         }
 
+        /// <summary>All user data is private, as the service's default permission makes it: another player's reads as empty.</summary>
         internal static GetUserDataResult GetUserData(string me, GetUserDataRequest request)
         {
             var store = Load();
             var account = string.IsNullOrEmpty(request.PlayFabId) ? Me(store, me) : Find(store, request.PlayFabId) ?? throw AccountNotFound();
-            var result = new GetUserDataResult { DataVersion = account.DataVersion };
-            if (request.IfChangedFromDataVersion.HasValue && request.IfChangedFromDataVersion.Value >= account.DataVersion)
-                result.Data = new Dictionary<string, UserDataRecord>();
-            else
-                result.Data = UserData(account, request.Keys, account.PlayFabId == me);
-            return result;
+            return new GetUserDataResult
+            {
+                Data = account.PlayFabId == me ? UserData(account, request.Keys) : new Dictionary<string, UserDataRecord>(),
+            };
         }
 
         internal static UpdateUserDataResult UpdateUserData(string me, UpdateUserDataRequest request)
         {
             var store = Load();
             var account = Me(store, me);
-            int count = (request.Data?.Count ?? 0) + (request.KeysToRemove?.Count ?? 0);
-            if (count > 10)
+            var values = request.Data ?? new Dictionary<string, string>();
+            if (values.Count > 10)
                 throw InvalidParams("Data", "At most 10 keys may be updated or removed in one request.");
-            if (request.Data != null && request.KeysToRemove != null && request.KeysToRemove.Any(request.Data.ContainsKey))
-                throw InvalidParams("KeysToRemove", "A key cannot be both updated and removed.");
-            if (request.Data != null && request.Data.Keys.Any(string.IsNullOrEmpty))
+            if (values.Keys.Any(string.IsNullOrEmpty))
                 throw InvalidParams("Data", "Keys must not be empty.");
-            var values = new Dictionary<string, string>(request.Data ?? new Dictionary<string, string>());
-            foreach (var key in request.KeysToRemove ?? new List<string>())
-                values[key] = null;
-            WriteUserData(account, values, request.Permission == UserDataPermission.Public);
+            WriteUserData(account, values);
             Save(store);
-            return new UpdateUserDataResult { DataVersion = account.DataVersion };
+            return new UpdateUserDataResult();
         }
 
-        /// <summary>Sets each key (a null value removes it) and moves the data version on; the caller saves.</summary>
-        internal static void WriteUserData(Account account, Dictionary<string, string> values, bool isPublic)
+        /// <summary>Sets each key (a null value removes it); the caller saves.</summary>
+        internal static void WriteUserData(Account account, Dictionary<string, string> values)
         {
-            if (values.Count == 0)
-                return;
-            var now = DateTime.UtcNow;
             foreach (var pair in values)
             {
                 if (pair.Value == null)
                     account.UserData.Remove(pair.Key);
                 else
-                    account.UserData[pair.Key] = new DataEntry { Value = pair.Value, LastUpdated = now, Public = isPublic };
+                    account.UserData[pair.Key] = new DataEntry { Value = pair.Value };
             }
-            account.DataVersion++;
         }
 
         // ---- title data ----
@@ -463,25 +389,13 @@ namespace PlayFab
 
         // ---- statistics and leaderboards ----
 
-        static List<StatisticValue> Statistics(Account account, List<string> names)
-        {
-            var list = new List<StatisticValue>();
-            foreach (var pair in account.Statistics)
-            {
-                if (names != null && names.Count > 0 && !names.Contains(pair.Key))
-                    continue;
-                list.Add(new StatisticValue { StatisticName = pair.Key, Value = pair.Value.Value, Version = pair.Value.Version });
-            }
-            return list;
-        }
-
         internal static GetPlayerStatisticsResult GetPlayerStatistics(string me, GetPlayerStatisticsRequest request)
         {
             var account = Me(Load(), me);
-            var names = request.StatisticNames?.ToList() ?? new List<string>();
-            if (request.StatisticNameVersions != null)
-                names.AddRange(request.StatisticNameVersions.Select(v => v.StatisticName));
-            return new GetPlayerStatisticsResult { Statistics = Statistics(account, names) };
+            return new GetPlayerStatisticsResult
+            {
+                Statistics = account.Statistics.Select(p => new StatisticValue { StatisticName = p.Key, Value = p.Value.Value }).ToList(),
+            };
         }
 
         /// <summary>Adds to a player's statistic, creating it at 0; the caller saves.</summary>
@@ -505,7 +419,7 @@ namespace PlayFab
             if (max < 0 || max > 100)
                 throw InvalidParams("MaxResultsCount", "MaxResultsCount must be between 0 and 100.");
             var store = Load();
-            var player = string.IsNullOrEmpty(request.PlayFabId) ? Me(store, me) : Find(store, request.PlayFabId) ?? throw AccountNotFound();
+            var player = Me(store, me);
             string name = request.StatisticName;
 
             var ranked = store.Accounts
@@ -526,27 +440,18 @@ namespace PlayFab
             var leaderboard = window.Select(a => new PlayerLeaderboardEntry
             {
                 PlayFabId = a.PlayFabId,
-                DisplayName = a.DisplayName,
                 StatValue = a.Statistics[name].Value,
                 Position = ranked.IndexOf(a),
                 Profile = new PlayerProfileModel
                 {
-                    PlayerId = a.PlayFabId,
-                    TitleId = store.TitleId,
                     DisplayName = constraints == null || constraints.ShowDisplayName ? a.DisplayName : null,
-                    Created = constraints != null && constraints.ShowCreated ? a.Created : (DateTime?)null,
-                    LastLogin = constraints != null && constraints.ShowLastLogin ? a.LastLogin : null,
                     Statistics = constraints != null && constraints.ShowStatistics
-                        ? a.Statistics.Select(s => new StatisticModel { Name = s.Key, Value = s.Value.Value, Version = (int)s.Value.Version }).ToList()
+                        ? a.Statistics.Select(s => new StatisticModel { Name = s.Key, Value = s.Value.Value }).ToList()
                         : null,
                 },
             }).ToList();
 
-            return new GetLeaderboardAroundPlayerResult
-            {
-                Leaderboard = leaderboard,
-                Version = ranked.Count > 0 ? (int)ranked[0].Statistics[name].Version : 0,
-            };
+            return new GetLeaderboardAroundPlayerResult { Leaderboard = leaderboard };
         }
 
         // ---- access for the cloud script ----

@@ -43,18 +43,12 @@ namespace SimpleJSON
         public virtual JSONNode this[string aKey]
             => element.ValueKind == JsonValueKind.Object && element.TryGetProperty(aKey, out var child) ? From(child) : null;
 
-        public virtual JSONNode this[int aIndex] => null;
-
         int CountProperties()
         {
             int n = 0;
             foreach (var _ in element.EnumerateObject()) n++;
             return n;
         }
-
-        public override string ToString() => element.GetRawText();
-
-        public static implicit operator string(JSONNode d) => d?.Value;
 
         /// <summary>True when the node's Value is that text (a string node compares its text).</summary>
         public static bool operator ==(JSONNode a, string b)
@@ -64,10 +58,6 @@ namespace SimpleJSON
         }
 
         public static bool operator !=(JSONNode a, string b) => !(a == b);
-
-        public override bool Equals(object obj) => obj is string s ? this == s : ReferenceEquals(this, obj);
-
-        public override int GetHashCode() => Value.GetHashCode();
     }
 
     public class JSONArray : JSONNode
@@ -83,6 +73,6 @@ namespace SimpleJSON
         public override int Count => items.Count;
 
         /// <summary>The item at that index; null outside the array.</summary>
-        public override JSONNode this[int aIndex] => aIndex >= 0 && aIndex < items.Count ? items[aIndex] : null;
+        public JSONNode this[int aIndex] => aIndex >= 0 && aIndex < items.Count ? items[aIndex] : null;
     }
 }
