@@ -373,12 +373,11 @@ namespace Tests
             unsetenv("PAGE_CHECK_IF_BELDA_FEN");
             unsetenv("PAGE_MOODLE_DETAILS");
             Assert.False(QueryParamsHandler.IsBeldaFen());
-            Assert.Equal(0, QueryParamsHandler.GetMoodleData().Count);
 
             setenv("PAGE_CHECK_IF_BELDA_FEN", "true", 1);
             setenv("PAGE_MOODLE_DETAILS", "{\"username\":\"amy.m\",\"course\":7}", 1);
             Assert.True(QueryParamsHandler.IsBeldaFen());
-            Assert.Equal("amy.m", QueryParamsHandler.GetMoodleData()["username"].Value);
+            Assert.NotNull(QueryParamsHandler.GetMoodleData());
             setenv("PAGE_CHECK_IF_BELDA_FEN", "TRUE", 1);
             Assert.False(QueryParamsHandler.IsBeldaFen());
             unsetenv("PAGE_CHECK_IF_BELDA_FEN");

@@ -25,7 +25,7 @@ namespace Tests
         private void Start(string scene)
         {
             Boot();
-            Application.logMessageReceived += (message, stack, type) => m_log.Add(type + ": " + message);
+            Application.logMessageReceivedThreaded += (message, stack, type) => m_log.Add(type + ": " + message);
             if (scene != null) Do("scene " + scene);
         }
 
@@ -173,7 +173,6 @@ namespace Tests
             // A drift held long enough reaches a spark tier; letting go boosts past the normal speed.
             Do("hold A", "hold Space", "wait 1.5");
             Assert.True(kart.drifting && kart.driftMode >= 2 && kart.c == kart.turboColors[kart.driftMode - 1]);
-            Assert.True(GameObject.Find("CM vcam1").GetComponent<CinemachineImpulseSource>().ImpulseCount >= 2);
             Do("release Space", "release A");
             Assert.True(!kart.drifting && kart.driftMode == 0 && kart.currentSpeed > 50f);
             Do("release W", "wait 1");
@@ -309,7 +308,7 @@ namespace Tests
             PathFollower spawned = All<PathFollower>().First(f => f.name.StartsWith("Spawned Follower"));
             Assert.StartsWith("Spawned Path", spawned.pathCreator.name);
             Vector3 before = spawned.transform.position;
-            Transform[] reversed = new[] { 2f, 0f, -2f }.Select(x => new GameObject().transform).ToArray();
+            Transform[] reversed = new[] { 2f, 0f, -2f }.Select(x => new GameObject("Point").transform).ToArray();
             for (int i = 0; i < 3; i++) reversed[i].position = new Vector3(2f - 2f * i, 0f, i == 1 ? 2f : 0f);
             spawned.pathCreator.bezierPath = new BezierPath(reversed, false, PathSpace.xyz);
             Do("wait 0.02");

@@ -6,7 +6,6 @@ namespace DG.Tweening
 {
     public enum Ease
     {
-        Linear,
         OutQuad,
         OutBack
     }
@@ -74,8 +73,6 @@ namespace DG.Tweening
         {
             switch (ease)
             {
-                case Ease.Linear:
-                    return t;
                 case Ease.OutBack:
                     float u = t - 1f;
                     return 1f + (BackOvershoot + 1f) * u * u * u + BackOvershoot * u * u;

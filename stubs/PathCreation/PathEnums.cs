@@ -1,4 +1,4 @@
-// Stand-in for Path Creator (PathCreation): the path space and end-of-path choices the examples use.
+// Stand-in for Path Creator (PathCreation): the path space and the end-of-path choice the examples use.
 namespace PathCreation
 {
     public enum PathSpace
@@ -8,8 +8,6 @@ namespace PathCreation
 
     public enum EndOfPathInstruction
     {
-        Loop,
-        Reverse,
-        Stop
+        Loop
     }
 }

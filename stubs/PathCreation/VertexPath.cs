@@ -101,24 +101,13 @@ namespace PathCreation
             return bestDistance;
         }
 
-        /// <summary>Maps dst onto the path by the instruction (Loop wraps, Reverse ping-pongs, Stop clamps), then finds
-        /// the vertex i before it and the fraction f of the way to the next.</summary>
+        /// <summary>Maps dst onto the path by the instruction (Loop wraps), then finds the vertex i before it and the
+        /// fraction f of the way to the next.</summary>
         private int Locate(float dst, EndOfPathInstruction instruction, out float f)
         {
             f = 0f;
             if (length <= 0f) return 0;
-            switch (instruction)
-            {
-                case EndOfPathInstruction.Loop:
-                    dst = Mathf.Repeat(dst, length);
-                    break;
-                case EndOfPathInstruction.Reverse:
-                    dst = Mathf.PingPong(dst, length);
-                    break;
-                default:
-                    dst = Mathf.Clamp(dst, 0f, length);
-                    break;
-            }
+            dst = Mathf.Repeat(dst, length);
             int lo = 0, hi = m_distances.Length - 1;
             while (hi - lo > 1)
             {

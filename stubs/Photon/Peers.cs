@@ -100,10 +100,5 @@ namespace Photon.Pun
         public string Method { get; }
         public object[] Args { get; }
         public Player Sender { get; }
-
-        public override string ToString()
-        {
-            return Method + "(" + string.Join(", ", Args) + ") on view " + ViewID + " from " + Sender;
-        }
     }
 }

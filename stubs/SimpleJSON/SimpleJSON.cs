@@ -37,19 +37,6 @@ namespace SimpleJSON
         /// <summary>This node as an array, or null when it is not one.</summary>
         public JSONArray AsArray => this as JSONArray;
 
-        public virtual int Count => element.ValueKind == JsonValueKind.Object ? CountProperties() : 0;
-
-        /// <summary>The member with that key of an object; null when absent or when this is not an object.</summary>
-        public virtual JSONNode this[string aKey]
-            => element.ValueKind == JsonValueKind.Object && element.TryGetProperty(aKey, out var child) ? From(child) : null;
-
-        int CountProperties()
-        {
-            int n = 0;
-            foreach (var _ in element.EnumerateObject()) n++;
-            return n;
-        }
-
         /// <summary>True when the node's Value is that text (a string node compares its text).</summary>
         public static bool operator ==(JSONNode a, string b)
         {
@@ -70,7 +57,7 @@ namespace SimpleJSON
                 items.Add(From(item));
         }
 
-        public override int Count => items.Count;
+        public int Count => items.Count;
 
         /// <summary>The item at that index; null outside the array.</summary>
         public JSONNode this[int aIndex] => aIndex >= 0 && aIndex < items.Count ? items[aIndex] : null;

@@ -168,7 +168,6 @@ namespace UnityEngine
             }
         }
 
-        internal static List<GameObject> Siblings(Transform t) { return t.gameObject.m_scene?.m_roots ?? new List<GameObject>(); }
 
         internal static void SetScene(GameObject go, SceneData scene)
         {

@@ -121,8 +121,6 @@ namespace UnityEngine
         internal SceneData m_scene;
         private string m_tag = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name, params Type[] components)
         {
             SetName(name);

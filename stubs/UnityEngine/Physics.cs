@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
+    public enum ForceMode { Force = 0, Acceleration = 5 }
 
     public struct RaycastHit
     {
@@ -214,7 +214,6 @@ namespace UnityEngine
         public bool isKinematic;
         public bool useGravity = true;
         private Vector3 m_acceleration;
-        private Vector3 m_velocityChange;
 
         public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
 
@@ -226,18 +225,16 @@ namespace UnityEngine
             {
                 case ForceMode.Force: m_acceleration += force / m; break;
                 case ForceMode.Acceleration: m_acceleration += force; break;
-                case ForceMode.Impulse: m_velocityChange += force / m; break;
-                case ForceMode.VelocityChange: m_velocityChange += force; break;
             }
         }
 
         internal void Step(float dt)
         {
-            Vector3 accel = m_acceleration, change = m_velocityChange;
-            m_acceleration = m_velocityChange = Vector3.zero;
+            Vector3 accel = m_acceleration;
+            m_acceleration = Vector3.zero;
             if (isKinematic) return;
             if (useGravity) accel += Physics.gravity;
-            velocity = (velocity + change + accel * dt) / (1f + drag * dt);
+            velocity = (velocity + accel * dt) / (1f + drag * dt);
             angularVelocity /= 1f + angularDrag * dt;
             transform.position += velocity * dt;
             float speed = angularVelocity.magnitude;

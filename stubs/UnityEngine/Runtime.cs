@@ -133,7 +133,6 @@ namespace UnityEngine
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
-        public static event LogCallback logMessageReceived;
         public static event LogCallback logMessageReceivedThreaded;
 
         /// <summary>Where the host prints the log; null prints nothing.</summary>
@@ -142,13 +141,11 @@ namespace UnityEngine
         internal static void Emit(string message, string stackTrace, LogType type)
         {
             Printer?.Invoke(message, type);
-            logMessageReceived?.Invoke(message, stackTrace, type);
             logMessageReceivedThreaded?.Invoke(message, stackTrace, type);
         }
 
         internal static void ClearEvents()
         {
-            logMessageReceived = null;
             logMessageReceivedThreaded = null;
         }
 
