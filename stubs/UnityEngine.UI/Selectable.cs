@@ -19,7 +19,6 @@ namespace UnityEngine.UI
         public Image image
         {
             get { return m_TargetGraphic as Image; }
-            set { m_TargetGraphic = value; }
         }
 
         internal bool IsSelected

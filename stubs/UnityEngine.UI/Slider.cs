@@ -38,7 +38,6 @@ namespace UnityEngine.UI
         public SliderEvent onValueChanged
         {
             get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
         }
 
         // As in Unity: the value is clamped to the range, and only a real change is stored and

@@ -4,7 +4,7 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         /// <summary>Seconds; a placeholder clip lasts one.</summary>
-        public float length { get; set; } = 1f;
+        public float length { get; } = 1f;
     }
 
     public sealed class AudioSource : Behaviour

@@ -52,7 +52,7 @@ namespace UnityEngine
 
     public class Mesh : Object
     {
-        public Bounds bounds { get; set; } = new Bounds(Vector3.zero, Vector3.one);
+        public Bounds bounds { get; } = new Bounds(Vector3.zero, Vector3.one);
     }
 
     public sealed class MeshFilter : Component
@@ -86,10 +86,9 @@ namespace UnityEngine
                 }
                 return m_shared.ToArray();
             }
-            set { sharedMaterials = value; m_owned.AddRange(m_shared.Where(m => m != null)); }
         }
 
-        public Material material { get { Material[] all = materials; return all.Length > 0 ? all[0] : null; } set { materials = new[] { value }; } }
+        public Material material { get { Material[] all = materials; return all.Length > 0 ? all[0] : null; } }
 
         public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex)
         {

@@ -53,8 +53,6 @@ namespace UnityEngine
                 lock (m_posted) m_posted.Add((d, state));
             }
 
-            public override void Send(SendOrPostCallback d, object state) { d(state); }
-
             internal void Pump()
             {
                 List<(SendOrPostCallback, object)> work;

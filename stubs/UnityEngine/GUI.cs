@@ -9,7 +9,6 @@ namespace UnityEngine
     {
         public string text;
         public GUIContent(string text, Texture image) { this.text = text; }
-        public override string ToString() { return text; }
     }
 
     public class GUIStyle

@@ -358,7 +358,7 @@ namespace UnityEngine
         public Vector3 center;
         public Vector3 extents;
         public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
-        public Vector3 size { get { return extents * 2f; } set { extents = value * 0.5f; } }
+        public Vector3 size => extents * 2f;
     }
 
     public struct Ray
@@ -366,7 +366,7 @@ namespace UnityEngine
         public Vector3 origin;
         private Vector3 m_direction;
         public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; m_direction = direction.normalized; }
-        public Vector3 direction { get { return m_direction; } set { m_direction = value.normalized; } }
+        public Vector3 direction => m_direction;
     }
 
     public static class Random

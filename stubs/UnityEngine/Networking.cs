@@ -28,7 +28,7 @@ namespace UnityEngine.Networking
 
         public string url { get; set; }
         public CertificateHandler certificateHandler { get; set; }
-        public DownloadHandler downloadHandler { get; set; } = new DownloadHandler();
+        public DownloadHandler downloadHandler { get; } = new DownloadHandler();
         public string error { get; private set; }
         public bool isDone => m_done;
         public bool isHttpError { get; private set; }

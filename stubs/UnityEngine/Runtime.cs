@@ -275,8 +275,8 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; set; } = 1920;
-        public static int height { get; set; } = 1080;
+        public static int width { get; } = 1920;
+        public static int height { get; } = 1080;
     }
 
     /// <summary>Public and [SerializeField] fields, as Unity's serializer reads them.</summary>

@@ -17,10 +17,6 @@ namespace UnityEngine.SceneManagement
         public bool isLoaded => m_data != null && m_data.isLoaded;
         public bool IsValid() { return m_data != null; }
         public GameObject[] GetRootGameObjects() { return m_data?.m_roots.ToArray() ?? new GameObject[0]; }
-        public static bool operator ==(Scene a, Scene b) { return a.m_data == b.m_data; }
-        public static bool operator !=(Scene a, Scene b) { return a.m_data != b.m_data; }
-        public override bool Equals(object other) { return other is Scene s && s == this; }
-        public override int GetHashCode() { return m_data?.GetHashCode() ?? 0; }
     }
 
     public static class SceneManager
