@@ -157,7 +157,6 @@ namespace Host
         {
             string[] words = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             Photon.Pun.Peer peer = words.Length > 1 ? Photon.Pun.Peer.Find(words[1]) : null;
-            TrackManagerScript manager = UnityEngine.Object.FindObjectOfType<TrackManagerScript>();
             if (words.Length < 2) Say("peer takes join, racer, rpc or leave and a name.");
             else if (!Photon.Pun.PhotonNetwork.InRoom) Say("Not in a room.");
             else if (words[0] == "join")
@@ -169,6 +168,7 @@ namespace Host
             else if (words[0] == "leave") peer.Leave();
             else if (words[0] == "racer")
             {
+                TrackManagerScript manager = UnityEngine.Object.FindObjectOfType<TrackManagerScript>();
                 if (manager == null || peer.Player.ActorNumber > manager.racerSpots.childCount) Say("No racer spot for " + peer.Name + " here.");
                 else peer.Instantiate("New Racer", manager.racerSpots.GetChild(peer.Player.ActorNumber - 1).position, manager.trackStart.rotation);
             }

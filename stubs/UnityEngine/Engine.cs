@@ -636,11 +636,11 @@ namespace UnityEngine
             return list;
         }
 
-        private static void Call(string message, bool needsStarted = true)
+        private static void Call(string message)
         {
             foreach (MonoBehaviour mb in Live(message))
             {
-                if (mb.m_destroyed || !mb.isActiveAndEnabled || (needsStarted && !mb.m_started)) continue;
+                if (mb.m_destroyed || !mb.isActiveAndEnabled || !mb.m_started) continue;
                 Send(mb, message);
             }
         }
