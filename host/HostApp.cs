@@ -169,8 +169,8 @@ namespace Host
             else if (words[0] == "racer")
             {
                 TrackManagerScript manager = UnityEngine.Object.FindObjectOfType<TrackManagerScript>();
-                if (manager == null || peer.Player.ActorNumber > manager.racerSpots.childCount) Say("No racer spot for " + peer.Name + " here.");
-                else peer.Instantiate("New Racer", manager.racerSpots.GetChild(peer.Player.ActorNumber - 1).position, manager.trackStart.rotation);
+                if (manager == null) Say("No racer spot for " + peer.Name + " here.");
+                else peer.Instantiate("New Racer", manager.racerSpots.GetChild((peer.Player.ActorNumber - 1) % manager.racerSpots.childCount).position, manager.trackStart.rotation);
             }
             else if (words[0] == "rpc" && words.Length > 2) PeerRpc(peer, words[2], words.Skip(3).ToArray());
             else Say("peer takes join, racer, rpc or leave.");

@@ -340,7 +340,7 @@ public class DebugChannelSO : ScriptableObject
     }
     public static void OverrideRaise(Object _sourceType, string[] _messages, Color _color, Severity _severity = Severity.Log)
     {
-        string header = "<b>[<color=#" + ColorUtility.ToHtmlStringRGBA(_color) + " > " + _sourceType.GetType().ToString() + "</color>]</b> ";
+        string header = "<b>[<color=#" + ColorUtility.ToHtmlStringRGBA(_color) + ">" + _sourceType.GetType().ToString() + "</color>]</b> ";
         string message = header;
 
         foreach (string segment in _messages)

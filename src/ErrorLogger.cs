@@ -119,6 +119,8 @@ public class ErrorLogger : MonoBehaviour
         }
     }
 
+    // Log callbacks come from several threads; one writer at a time keeps entries whole.
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
     static void LogToFileOnSystem(string message, string stackTrace)
     {
         //if the file doesn't already exist, create it

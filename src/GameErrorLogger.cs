@@ -114,6 +114,8 @@ public class GameErrorLogger : MonoBehaviour
         }
     }
 
+    // Log callbacks come from several threads; one writer at a time keeps entries whole.
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
     private static void LogToFileOnSystem(string message, string stackTrace)
     {
         // The header is written only when the file is new. Later runs append to it.

@@ -347,8 +347,8 @@ public class GameLauncher : MonoBehaviourPunCallbacks
         }
 
         // The spawn point index is ActorNumber - 1, so actor 1 uses child 0. Actor numbers beyond
-        // the number of racerSpots children throw out of range.
-        PhotonNetwork.Instantiate(m_playerPrefab.name, manager.racerSpots.GetChild(PhotonNetwork.LocalPlayer.ActorNumber - 1).position, manager.trackStart.rotation, 0);
+        // the number of racerSpots children wrap around to the first spots.
+        PhotonNetwork.Instantiate(m_playerPrefab.name, manager.racerSpots.GetChild((PhotonNetwork.LocalPlayer.ActorNumber - 1) % manager.racerSpots.childCount).position, manager.trackStart.rotation, 0);
     }
 
     private void StartSpectating()

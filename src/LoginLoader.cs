@@ -41,8 +41,8 @@ public class LoginLoader : MonoBehaviour
     }
 
     /// <summary>
-    /// Async void: exceptions, for example from int.Parse, are not returned to a caller. The
-    /// certificate check is bypassed only when _requireCert is false.
+    /// Async void: exceptions, for example from int.Parse, are not returned to a caller. When
+    /// _requireCert is false, ForceAcceptAll checks the certificate's chain.
     /// </summary>
     private async void CheckGameVersion(bool _requireCert = true)
     {

@@ -11,9 +11,9 @@ public static class NetUtil
     /// </summary>
     public static async void PingIP(string _IP)
     {
-        Ping _pinger = new Ping();
+        using Ping _pinger = new Ping();
         PingReply _reply = await _pinger.SendPingAsync(_IP, 10000);
-        DebugChannelSO.OverrideRaise(nameof(NetUtil), "Response received from " + _IP + " in " + _reply.RoundtripTime + " ms", Color.magenta, DebugChannelSO.Severity.Log);
+        DebugChannelSO.OverrideRaise(nameof(NetUtil), _reply.Status == IPStatus.Success ? "Response received from " + _IP + " in " + _reply.RoundtripTime + " ms" : "No response from " + _IP + ": " + _reply.Status, Color.magenta, DebugChannelSO.Severity.Log);
     }
     
     /// <summary>
@@ -23,7 +23,7 @@ public static class NetUtil
     {
         // Returns the version as a string, or "" on an HTTP or network error or an unparsable
         // body, so callers must treat "" as failure.
-        UnityWebRequest _request = UnityWebRequest.Get(_URL);
+        using UnityWebRequest _request = UnityWebRequest.Get(_URL);
         _request.SetRequestHeader("Content-Type", "application/json");
         _request.SendWebRequest();
         // The request is polled, not awaited. Task.Yield hands control back on each pass so the

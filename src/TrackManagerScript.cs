@@ -94,7 +94,7 @@ public class TrackManagerScript : MonoBehaviourPunCallbacks
             //Parent-child racetracks
             foreach (ModularTrack track in FindObjectsOfType<ModularTrack>())
             {
-                ColorChanger colChanger = GetComponent<ColorChanger>();
+                ColorChanger colChanger = track.GetComponent<ColorChanger>();
 
                 if (colChanger && colChanger.objectColors.Length >= 2)
                 {
@@ -181,7 +181,7 @@ public class TrackManagerScript : MonoBehaviourPunCallbacks
                         }
                         else
                         {
-                            PhotonNetwork.Instantiate("New Racer", racerSpots.GetChild(PhotonNetwork.LocalPlayer.ActorNumber - 1).position, trackStart.rotation);
+                            PhotonNetwork.Instantiate("New Racer", racerSpots.GetChild((PhotonNetwork.LocalPlayer.ActorNumber - 1) % racerSpots.childCount).position, trackStart.rotation);
                         }
                     }
 
@@ -398,7 +398,7 @@ public class TrackManagerScript : MonoBehaviourPunCallbacks
         trackVotes[trackSceneNum].AddVote(1);
 
         if (m_debugChannel)
-            m_debugChannel.Raise(this, trackVotes[trackSceneNum].tally + " votes for " + SceneManager.GetSceneByBuildIndex(trackSceneNum).name, DebugChannelSO.Severity.Log);
+            m_debugChannel.Raise(this, trackVotes[trackSceneNum].tally + " votes for " + trackVotes[trackSceneNum].name, DebugChannelSO.Severity.Log);
 
         for (int i = 0; i < trackVotes.Length; i++)
         {
@@ -434,12 +434,12 @@ public class Vote
     }
 }
 
-//This is to make http requests succeed with a fake certificate
+//Accepts a server certificate only when its chain verifies against the trusted roots
 public class ForceAcceptAll : CertificateHandler
 {
 
     protected override bool ValidateCertificate(byte[] certificateData)
     {
-        return true;
+        return new System.Security.Cryptography.X509Certificates.X509Certificate2(certificateData).Verify();
     }
 }

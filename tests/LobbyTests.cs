@@ -207,6 +207,23 @@ namespace Tests
             Assert.True(Shown("Spectator Canvas") && !Shown("Gameplay Canvas"));
         }
 
+        [Fact]
+        public void J23_ActorsPastTheSpotCountStillSpawnInTheLobbyAndOnTheTrack()
+        {
+            JoinLobby();
+            Do("peer join pat");
+            for (int i = 0; i < 7; i++) Do("peer join q" + i, "peer leave q" + i);
+            Do("key Escape", "click Return To Lobby Button", "wait 0.3", "type Class Code Field abc1234", "click Join Button", "wait 0.3");
+            Assert.Equal(10, PhotonNetwork.LocalPlayer.ActorNumber);
+            Assert.True(Vector3.Distance(Manager.racerSpots.GetChild(1).position, Mine.transform.position) < 0.5f);
+
+            LoadingScreenController.LoadLevelAcrossPhotonRoom("Canyon Loop");
+            Do("wait 0.2", "peer racer pat");
+            Assert.Equal("Canyon Loop", SceneManager.GetActiveScene().name);
+            Assert.True(Vector3.Distance(Manager.racerSpots.GetChild(1).position, Mine.transform.position) < 0.5f);
+            Assert.Equal(2, Object.FindObjectsOfType<RacerCore>().Length);
+        }
+
         private static void Pass(RacerCore racer, int checkpoints)
         {
             foreach (Checkpoint c in Object.FindObjectsOfType<Checkpoint>().Take(checkpoints)) racer.PassCheckpoint(c);
