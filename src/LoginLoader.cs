@@ -31,6 +31,10 @@ public class LoginLoader : MonoBehaviour
         // here.
         if (PlayFabClientAPI.IsClientLoggedIn())
         {
+            if (!m_playerStats)
+            {
+                m_playerStats = FindObjectOfType<PlayerStats>();
+            }
             m_playerStats.GetPlayerStats();
         }
         else
@@ -46,7 +50,7 @@ public class LoginLoader : MonoBehaviour
     /// </summary>
     private async void CheckGameVersion(bool _requireCert = true)
     {
-        UnityWebRequest request = UnityWebRequest.Get($"https://studio.example/files/kart-racers-version.json");
+        using UnityWebRequest request = UnityWebRequest.Get($"https://studio.example/files/kart-racers-version.json");
         if (!_requireCert) request.certificateHandler = new ForceAcceptAll();
         request.SendWebRequest();
 

@@ -96,13 +96,13 @@ public class PlayerStats : MonoBehaviour
 
         var request = new GetUserDataRequest();
 
-        // On error m_recievedTimes is never set, so WaitForTimeResults keeps polling and never
-        // reaches the upload.
+        // On error both times stay at zero and the wait is released, so the new times are sent.
         PlayFabClientAPI.GetUserData(request,
             GetPlayerTimes,
             result =>
             {
                 Debug.Log("[" + typeof(PlayFabClientAPI) + "] Error on request: " + result.ErrorMessage);
+                m_recievedTimes = true;
             }
         );
     }

@@ -27,7 +27,7 @@ public class PlayfabLogin : MonoBehaviour
         [\u00A0-\uD7FF\uF900-\uFDCF\uFDF0-\uFFEF])([a-z]|\d|-|\.|_|~|[\u00A0-\uD7FF\uF900-\uFDCF\uFDF0-\uFFEF])*([a-z]|\d|
         [\u00A0-\uD7FF\uF900-\uFDCF\uFDF0-\uFFEF])))\.)+(([a-z]|[\u00A0-\uD7FF\uF900-\uFDCF\uFDF0-\uFFEF])|(([a-z]|
         [\u00A0-\uD7FF\uF900-\uFDCF\uFDF0-\uFFEF])([a-z]|\d|-|\.|_|~|[\u00A0-\uD7FF\uF900-\uFDCF\uFDF0-\uFFEF])*([a-z]|
-        [\u00A0-\uD7FF\uF900-\uFDCF\uFDF0-\uFFEF])))\.?$");
+        [\u00A0-\uD7FF\uF900-\uFDCF\uFDF0-\uFFEF])))\.?$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
     /// <summary>
     /// Both limits are inclusive: 6 and 100 characters pass, while 5 and 101 fail.
     /// </summary>

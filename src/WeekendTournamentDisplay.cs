@@ -101,7 +101,7 @@ public class WeekendTournamentDisplay : MonoBehaviour
 				tournamentTitle = "Thanksgiving";
 				displayTournamentMode = true;
 
-				if ((ClockInfoUTC.Day >= 27 && ClockInfoUTC.Day <= 30) || (ClockInfoUTC.Day >= 1 && ClockInfoUTC.Day <= 3))
+				if (ClockInfoUTC.DayOfYear >= fourDaysBeforeThanksgiving.DayOfYear)
 				{
 					if  ((dayOfWeek == DayOfWeek.Wednesday && ClockInfoUTC.Hour >= hoursToAddToUTC)
 							|| (dayOfWeek == DayOfWeek.Thursday

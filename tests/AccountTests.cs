@@ -192,7 +192,7 @@ namespace Tests
             Assert.Equal(Color.red, HostApp.Find<InputField>("Email Address Field").colors.normalColor);
             Do("type Email Password Field wrong-one", "click Email Login Button", "wait 0.2");
             Assert.Equal("Invalid Email or Password", PopupText);
-            Do("click OK Button", "type Email Password Field secret1", "click Email Login Button", "wait 0.2");
+            Do("click OK Button", "type Email Address Field Eve@Example.com", "type Email Password Field secret1", "click Email Login Button", "wait 0.2");
             Assert.True(Active("Main Panel"));
         }
 
@@ -267,15 +267,19 @@ namespace Tests
         [InlineData(1, 0, null)]
         [InlineData(2, -1, null)]
         [InlineData(2, 0, "starts in\n5 days ")]
-        public void J11_TournamentPanelFollowsTheWeekendSchedule(float addDays, float addHours, string countdown)
+        // The Wednesday before Thanksgiving on the 26th: its standings from the start hour on.
+        [InlineData(0, 1, null, "2026-11-25")]
+        public void J11_TournamentPanelFollowsTheWeekendSchedule(float addDays, float addHours, string countdown, string from = null)
         {
             Boot();
             SignUp("kim", "secret1");
             PlayfabCloudScriptAPI.SetRaceStats("WeekendTournamentWins");
             Do("wait 0.1");
-            // Four weeks on when the faked clock would fall in late November, where the Thanksgiving window replaces the weekly schedule.
-            DateTime faked = WeekendTournamentDisplay.GetNextWeekday(DateTime.UtcNow.Date, DayOfWeek.Saturday).AddDays(addDays);
-            if (faked.Month == 11 && faked.Day >= 14) addDays += 28;
+            // From the day given, else four weeks on when the faked clock would fall in late November, where the Thanksgiving window replaces the weekly schedule.
+            DateTime saturday = WeekendTournamentDisplay.GetNextWeekday(DateTime.UtcNow.Date, DayOfWeek.Saturday);
+            DateTime faked = saturday.AddDays(addDays);
+            if (from != null) addDays += (float)(DateTime.Parse(from, System.Globalization.CultureInfo.InvariantCulture) - saturday).TotalDays;
+            else if (faked.Month == 11 && faked.Day >= 14) addDays += 28;
             // debugMode puts the clock at the coming Saturday plus addDays, at addHours past the start hour.
             WeekendTournamentDisplay display = HostApp.Find<WeekendTournamentDisplay>("Tournament Panel");
             display.debugMode = true;
