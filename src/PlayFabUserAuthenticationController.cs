@@ -139,9 +139,10 @@ public class PlayFabUserAuthenticationController : MonoBehaviour
     {
         shareAttempt = sharedUserFieldPro.text;
 
-        // A blank referrer field moves straight to sign-up, and sharedBy stays empty.
+        // A blank referrer field moves straight to sign-up, and sharedBy is emptied.
         if(shareAttempt.Length <= 0)
         {
+            sharedBy = "";
             SkipToCreateAccount();
             return;
         }
@@ -238,6 +239,7 @@ public class PlayFabUserAuthenticationController : MonoBehaviour
     /// </summary>
     void OnLoginSuccess(LoginResult result)
     {
+        PersistentData.localPlayerData.playFabId = result.PlayFabId;
         RetrieveLocalPlayerInfo();
         RunQueryParamsHandlers();
         playerStats.GetPlayerStats();

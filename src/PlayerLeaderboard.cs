@@ -26,8 +26,8 @@ public class PlayerLeaderboard : MonoBehaviour
 
     public void GetLeaderboardAroundPlayer(string statisticName)
     {
-        //Exit when intended statistic is already present
-        if (statisticPrefix + statisticName == currentStatisticFullShown)
+        //Exit when no statistic is chosen yet or the intended statistic is already present
+        if (statisticName == null || statisticPrefix + statisticName == currentStatisticFullShown)
         {
             return;
         }
@@ -60,6 +60,7 @@ public class PlayerLeaderboard : MonoBehaviour
             //Log any errors to console when info could not be retrieved
             (error) => {
                 Debug.LogError(error.GenerateErrorReport());
+                currentStatisticFullShown = null;
             }
         );
     }
@@ -104,8 +105,7 @@ public class PlayerLeaderboard : MonoBehaviour
         statisticPrefix = "Yearly ";
         allTimeButtonImage.color = inactiveLeaderboardColor;
         yearlyButtonImage.color = activeLeaderboardColor;
-        // Before any statistic has been chosen this passes null, and the request is built from the
-        // prefix alone.
+        // Before any statistic has been chosen this passes null, and no request is sent.
         GetLeaderboardAroundPlayer(currentStatisticShown);
     }
 
