@@ -39,7 +39,7 @@ public class CameraController : Photon.Pun.MonoBehaviourPunCallbacks
                 // finds one also moves the camera.
                 SetTarget();
             }
-            if (!toggleCinemaCam)
+            if (!toggleCinemaCam && kartController)
             {
                 UpdateCameraPositionAndRotation(kartController, false);
             }
@@ -166,23 +166,24 @@ public class CameraController : Photon.Pun.MonoBehaviourPunCallbacks
                 {
                     if (!snap)
                         transform.position = Vector3.SmoothDamp(positionPriorFrame, finalPosition, ref camVelocity, camSmoothTime, camFollowSpeed);
-                    // This assignment runs after the damped one, so the camera always lands
-                    // exactly on the offset point.
-                    transform.position = finalPosition;
+                    // A snap lands the camera exactly on the offset point.
+                    else
+                        transform.position = finalPosition;
                 }
 
                 // Rotation
                 Vector3 rotationPriorFrame = new Vector3(transform.rotation.x, transform.rotation.y, transform.rotation.z);
                 // The rotation quaternion's x, y, z are compared here as if they were a direction;
-                // the camera still ends up facing the kart through LookAt.
+                // the camera turns toward the kart, at once on a snap.
                 if (Vector3.ClampMagnitude(forwardRotation - transform.position, 1) - Vector3.ClampMagnitude(rotationPriorFrame, 1) != Vector3.zero)
                 {
                     Debug.Log("Is this running?");
                     if (!snap)
                     {
-                        Quaternion.Slerp(transform.rotation, Quaternion.Euler(forwardRotation), camPivotSpeed * Time.unscaledDeltaTime);
+                        transform.rotation = Quaternion.Slerp(transform.rotation, Quaternion.LookRotation(forwardRotation - transform.position), camPivotSpeed * Time.unscaledDeltaTime);
                     }
-                    transform.LookAt(forwardRotation);
+                    else
+                        transform.LookAt(forwardRotation);
                 }
             }
         }

@@ -73,9 +73,9 @@ public class ColorChanger : MonoBehaviour
 
         if (setColors)
         {
-            // Original colours and textures are captured only once, so later swaps don't record
-            // ColorChangerMat's own values.
-            if (!valuesAssigned)
+            // Original colours and textures are captured only once per slot, so later swaps don't
+            // record ColorChangerMat's own values; a slot added later is captured on the next pass.
+            if (!valuesAssigned || objectColors.Length != rend.sharedMaterials.Length)
             {
                 //Get the current material color values and assign them to the objectColors array.
                 objectColors = GetMaterialColor(rend.sharedMaterials);
@@ -107,7 +107,7 @@ public class ColorChanger : MonoBehaviour
 
         for (int i = 0; i < materials.Length; i++)
         {
-            colors[i] = rend.sharedMaterials[i].color;
+            colors[i] = valuesAssigned && i < objectColors.Length ? objectColors[i] : rend.sharedMaterials[i].color;
         }
 
         return colors;
@@ -119,7 +119,7 @@ public class ColorChanger : MonoBehaviour
 
         for (int i = 0; i < materials.Length; i++)
         {
-            textures[i] = rend.sharedMaterials[i].mainTexture;
+            textures[i] = valuesAssigned && i < objectTextures.Length ? objectTextures[i] : rend.sharedMaterials[i].mainTexture;
         }
 
         return textures;

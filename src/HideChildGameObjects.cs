@@ -17,8 +17,8 @@ public class HideChildGameObjects : MonoBehaviour
     }
 
     /// <summary>
-    /// Runs on Start and on every inspector change. Every branch ends with all direct children's
-    /// hideFlags set to None.
+    /// Runs on Start and on every inspector change. While hidden, direct children are hidden in the
+    /// hierarchy outside the launcher scenes; otherwise their hideFlags are set to None.
     /// </summary>
     void HideYoKids()
     {
@@ -35,7 +35,7 @@ public class HideChildGameObjects : MonoBehaviour
                     {
                         for (int i = 0; i < transform.childCount; i++)
                         {
-                            transform.GetChild(i).hideFlags = HideFlags.None;
+                            transform.GetChild(i).hideFlags = HideFlags.HideInHierarchy;
                         }
                         return;
                     }

@@ -152,18 +152,18 @@ public class KartController : MonoBehaviourPunCallbacks, IPunObservable
     public Color c;
     #endregion
 
-    private void Start()
+    private IEnumerator Start()
     {
         // Remote copies skip setup, so everythingIsSet stays false for them and their Update stops
         // before any input or lap handling.
         if (photonView && !photonView.IsMine && PhotonNetwork.IsConnected)
-            return;
+            yield break;
 
-        // This loop runs synchronously inside Start with no yield. If a required scene object is
-        // never found, SetEverything keeps returning false and the frame never ends.
+        // Until every required scene object is found, SetEverything is tried again each frame.
         while (!SetEverything())
         {
             everythingIsSet = false;
+            yield return null;
         }
         everythingIsSet = true;
     }
@@ -183,9 +183,8 @@ public class KartController : MonoBehaviourPunCallbacks, IPunObservable
         // 0.022 ≈ 0.76, and at 30 fps ≈ 1.52.
         framerateOffset = Time.deltaTime / 0.022f;
         
-        // Reset is refused while drifting and while canReset is false. Boost sets canReset false
-        // and only ResetPosition sets it back to true, so after any boost the R key stays dead
-        // until a reset completes.
+        // Reset is refused while drifting and while canReset is false: during a reset, and while
+        // a boost's speed tween runs.
         if (lastTarget && Input.GetKeyDown(KeyCode.R) && !drifting && canReset)
             StartCoroutine(ResetPosition());
 
@@ -200,7 +199,7 @@ public class KartController : MonoBehaviourPunCallbacks, IPunObservable
 
         // Lap text, timers and the finish state only run outside these lobby scenes. The names are
         // compared exactly, so renaming a scene changes which branch runs.
-        if (SceneManager.GetActiveScene().name != "PhotonTesting 1" && SceneManager.GetActiveScene().name != "RKR-Lobby"
+        if (SceneManager.GetActiveScene().name != "PhotonTesting 1" && SceneManager.GetActiveScene().name != "RKR - Esports Lobby"
             && SceneManager.GetActiveScene().name != "Esports-Lobby")
         {
             lapCountText.SetText(LapCount(lapCount));
@@ -321,7 +320,7 @@ public class KartController : MonoBehaviourPunCallbacks, IPunObservable
         else
         {
             //Drifting
-            float driftDirectionCounterSteer = driftDirection == 1 ? ExtensionMethods.Remap(movement, -1f, 1f, .75f, 2f) : ExtensionMethods.Remap(movement, -1f, 1f, 2f, .75f * framerateOffset);
+            float driftDirectionCounterSteer = driftDirection == 1 ? ExtensionMethods.Remap(movement, -1f, 1f, .75f, 2f) : ExtensionMethods.Remap(movement, -1f, 1f, 2f, .75f);
 
             kartModel.parent.localRotation = Quaternion.Euler(0, Mathf.LerpAngle(kartModel.parent.localEulerAngles.y, driftDirectionCounterSteer * 15 * driftDirection, 0.2f * framerateOffset), 0);
         }
@@ -603,7 +602,7 @@ public class KartController : MonoBehaviourPunCallbacks, IPunObservable
 
     public void Boost()
     {
-        canReset = false;
+        if (driftMode > 0) canReset = false;
         drifting = false;
         boostCalled = true;
 
@@ -624,7 +623,7 @@ public class KartController : MonoBehaviourPunCallbacks, IPunObservable
             float duration = 0.425f * driftMode * framerateOffset;
             // The tween writes currentSpeed through Speed every frame, which overrides the
             // SmoothStep target while it runs.
-            DOVirtual.Float(boosterPower, oldSpeed, duration, Speed);
+            DOVirtual.Float(boosterPower, oldSpeed, duration, Speed).OnComplete(() => canReset = true);
 
             tube1.GetComponentInChildren<ParticleSystem>().Play();
             tube2.GetComponentInChildren<ParticleSystem>().Play();
@@ -781,15 +780,15 @@ public class KartController : MonoBehaviourPunCallbacks, IPunObservable
 
                     // A target with no endLink, reached from a segment with no startLink, marks
                     // crossing the start/finish. The lap coroutine handles the counting.
-                    if (lastTarget.GetComponent<ModularTrack>().endLink == null && lastHitObject.GetComponent<ModularTrack>().startLink == null)
+                    if (lastTarget.GetComponent<ModularTrack>().endLink == null && lastHitObject.GetComponentInParent<ModularTrack>().startLink == null)
                     {
-                        lastTarget = lastHitObject.GetComponent<ModularTrack>().endLink.transform;
+                        lastTarget = lastHitObject.GetComponentInParent<ModularTrack>().endLink.transform;
                         checkpointCollider = lastTarget.GetComponent<ModularTrack>().track.pivotObject.GetComponent<Collider>();
 
                         lapCompleted = true;
-                        StartCoroutine(NextLap(lastHitObject));
+                        StartCoroutine(NextLap(lastHitObject.GetComponentInParent<ModularTrack>().transform));
                     }
-                    else if (lastTarget.GetComponent<ModularTrack>().endLink == lastHitObject.GetComponent<ModularTrack>())
+                    else if (lastHitObject.GetComponent<ModularTrack>() && lastTarget.GetComponent<ModularTrack>().endLink == lastHitObject.GetComponent<ModularTrack>())
                     {
                         lastTarget = lastHitObject;
                         checkpointCollider = lastTarget.GetComponent<ModularTrack>().track.pivotObject.GetComponent<Collider>();
@@ -876,8 +875,7 @@ public class KartController : MonoBehaviourPunCallbacks, IPunObservable
 
     private IEnumerator StartRace()
     {
-        // These scene names do not match the ones excluded in Update, which checks "RKR-Lobby" and
-        // "Esports-Lobby".
+        // The same lobby scenes that Update keeps out of the lap and timer handling.
         if (SceneManager.GetActiveScene().name == "PhotonTesting 1" || SceneManager.GetActiveScene().name == "RKR - Esports Lobby")
         {
             startRace = true;

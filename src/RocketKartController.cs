@@ -113,10 +113,10 @@ public class RocketKartController : MonoBehaviour
     {
         // The front and rear wheels use different divisors, so at the same speed the front wheels
         // turn faster than the rear ones.
-        frontWheels[0].transform.Rotate(new Vector3(180f * currentTime * currentVelocity / 0.42725664f,0,0));
-        frontWheels[1].transform.Rotate(new Vector3(180f * currentTime * currentVelocity / 0.42725664f,0,0));
-        backWheels[0].transform.Rotate(new Vector3(180f * currentTime * currentVelocity / 0.50265485f, 0, 0));
-        backWheels[1].transform.Rotate(new Vector3(180f * currentTime * currentVelocity / 0.50265485f, 0, 0));
+        frontWheels[0].transform.Rotate(new Vector3(180f * Time.deltaTime * currentVelocity / 0.42725664f,0,0));
+        frontWheels[1].transform.Rotate(new Vector3(180f * Time.deltaTime * currentVelocity / 0.42725664f,0,0));
+        backWheels[0].transform.Rotate(new Vector3(180f * Time.deltaTime * currentVelocity / 0.50265485f, 0, 0));
+        backWheels[1].transform.Rotate(new Vector3(180f * Time.deltaTime * currentVelocity / 0.50265485f, 0, 0));
     }
 
     void HandleTrackNormals()
@@ -283,9 +283,8 @@ public class RocketKartController : MonoBehaviour
         Vector3 horizontalMove = transform.forward * currentVelocity;
         verticalMove = -transform.up * vertSpeed;
 
-        // The speed per frame is not multiplied by deltaTime, so how far the kart moves depends on
-        // the frame rate.
-        controller.Move(horizontalMove + verticalMove);
+        // Speed and fall speed are per second, so the move is scaled by the frame's time.
+        controller.Move((horizontalMove + verticalMove) * Time.deltaTime);
     }
 
     public float vertSpeed;

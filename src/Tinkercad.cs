@@ -119,9 +119,9 @@ public class Tinkercad : MonoBehaviour
 
     void PrepAndSet() // If there's a total of 20 materials or less on all the MeshRenderers, allow color changing
     {
-        // This also picks up this object's own renderer and deeper descendants, so indices need
-        // not match child order.
-        rends = gameObject.transform.GetComponentsInChildren<MeshRenderer>(); // Gets all MeshRenderers from Children
+        // Only the "group" renderers, this object's own and deeper descendants included, so index i
+        // is colour slot i; indices need not match child order.
+        rends = System.Array.FindAll(gameObject.transform.GetComponentsInChildren<MeshRenderer>(), r => r.name.Contains("group")); // Gets the group MeshRenderers from Children
         int MeshRendNumber = 0;
 
         foreach (MeshRenderer r in rends)

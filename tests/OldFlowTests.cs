@@ -61,6 +61,11 @@ namespace Tests
             Join("ab 12");
             Assert.True(Active("Join Error") && Active("Join Panel"));
             Assert.False(PhotonNetwork.IsConnected);
+            // The kart camera following by its own code waits while there is no kart.
+            CameraController follow = HostApp.Find<CameraController>("Kart Camera");
+            (follow.toggleCinemaCam, follow.enableFollow) = (false, true);
+            Do("wait 0.1");
+            Assert.DoesNotContain(m_log, l => l.StartsWith("Exception"));
 
             Join("abc1234");
             Assert.Equal("ESPORTS ABC1234", PhotonNetwork.GameVersion);
@@ -176,20 +181,32 @@ namespace Tests
             Do("release Space", "release A");
             Assert.True(!kart.drifting && kart.driftMode == 0 && kart.currentSpeed > 50f);
             Do("release W", "wait 1");
+            // After a boost R resets again.
+            Do("key R", "wait 0.1");
+            Assert.Equal(kart.lastTarget.position + Vector3.up * 1.13f, body.position);
+            Do("wait 0.5");
 
-            // A lap by track pieces: each piece of the chain is a checkpoint, and back on the start piece the lap counts.
+            // A lap by track pieces: each piece of the chain is a checkpoint, and back on the start piece the lap counts,
+            // also where the rays meet a collider on a piece's child (a kerb); going back a piece counts nothing.
+            foreach (string piece in new[] { "Track North", "Start Finish" })
+            {
+                GameObject kerb = new GameObject("Kerb", typeof(BoxCollider)) { layer = OlderFlow.Track };
+                kerb.transform.SetParent(GameObject.Find(piece).transform, false);
+                kerb.GetComponent<BoxCollider>().size = new Vector3(26f, 1.2f, 48f);
+            }
             kart.totalLaps = 1;
-            foreach (string piece in new[] { "Track East", "Track North", "Track West" })
+            foreach (string piece in new[] { "Track East", "Track North", "Track West", "Track North" })
             {
                 kart.rb.velocity = Vector3.zero;
                 body.position = GameObject.Find(piece).transform.position + Vector3.up;
                 Do("wait 0.1");
             }
-            Assert.Equal((3, 1), (kart.currentCheckpoint, kart.lapCount));
+            Assert.Equal((3, 1, "Track West"), (kart.currentCheckpoint, kart.lapCount, kart.lastTarget.name));
             kart.rb.velocity = Vector3.zero;
             body.position = GameObject.Find("Start Finish").transform.position + Vector3.up;
             Do("wait 0.1");
             Assert.Equal(2, kart.lapCount);
+            Assert.DoesNotContain(m_log, l => l.StartsWith("Exception"));
             Assert.StartsWith("Last Lap Time:", HostApp.Find<TMP_Text>("Last Lap").text);
             Assert.StartsWith("Best Lap Time:", HostApp.Find<TMP_Text>("Best Lap").text);
             Assert.True(kart.complete && Active("Play Again Button"));
@@ -202,6 +219,28 @@ namespace Tests
             Assert.Equal(1, stats["1st Place Wins"]);
             Dictionary<string, UserDataRecord> data = Answer<GetUserDataResult>((ok, fail) => PlayFabClientAPI.GetUserData(new GetUserDataRequest(), ok, fail)).Data;
             Assert.Equal(KartController.bestTime, float.Parse(data["GameIsland_bestLapTime"].Value, System.Globalization.CultureInfo.InvariantCulture), 3);
+        }
+
+        [Fact]
+        public void J35_OldKartWaitsForItsSceneAndKeepsNoTimeInTheLobby()
+        {
+            // A kart whose scene has no follow camera yet waits for one, a frame at a time.
+            Start("GameIsland");
+            GameObject camera = HostApp.Find<CameraControllerV2>("Main Camera").gameObject;
+            camera.SetActive(false);
+            KartController late = Object.Instantiate(OlderFlow.Player).GetComponentInChildren<KartController>();
+            Assert.True(System.Threading.Tasks.Task.Run(() => Do("wait 0.1")).Wait(20000));
+            Assert.Equal("", late.lapCountText.text);
+            camera.SetActive(true);
+            Do("wait 0.1");
+            Assert.Equal("Lap 1/3", late.lapCountText.text);
+
+            // In the lobby scene the kart starts at once, and no lap time or lap count runs.
+            Engine.RegisterScene("Assets/Test Scenes/RKR - Esports Lobby.unity", OlderFlow.BuildIsland);
+            SceneManager.LoadScene(SceneManager.sceneCountInBuildSettings - 1);
+            Do("wait 0.5");
+            KartController kart = HostApp.Find<KartController>("Kart");
+            Assert.True(kart.startRace && kart.raceTime == 0f && kart.lapCountText.text == "");
         }
 
         [Fact]
@@ -234,7 +273,8 @@ namespace Tests
             Vector3 at = rocketKart.transform.position;
             Do("hold Mouse0", "wait 1");
             Assert.Equal(0.5f, rocketKart.currentVelocity, 1);
-            Assert.True(rocketKart.transform.position.z > at.z + 10f);
+            // Speed is per second: ramping from 0 to 0.5 over one second covers a quarter unit.
+            Assert.InRange(rocketKart.transform.position.z - at.z, 0.2f, 0.3f);
             Do("hold D", "wait 0.5", "release Mouse0", "release D", "wait 3");
             Assert.True(rocketKart.curDir > 10f && rocketKart.currentVelocity == 0f);
             Assert.Equal(0.5f, rocketKart.transform.position.y, 3);
@@ -263,6 +303,11 @@ namespace Tests
                 Assert.All(r.sharedMaterials, m => Assert.Equal("ColorChangerMat", m.name));
                 Assert.Equal(new[] { primary, secondary }, new[] { 0, 1 }.Select(i => { MaterialPropertyBlock b = new MaterialPropertyBlock(); r.GetPropertyBlock(b, i); return b.GetColor("_Color"); }));
             }
+            // A material slot added after the colours were taken gets its own colour on the next pass.
+            MeshRenderer kerb = GameObject.Find("Piece 1/Kerb").GetComponent<MeshRenderer>();
+            kerb.sharedMaterials = kerb.sharedMaterials.Append(new Material((Shader)null) { name = "Stripe", color = Color.blue }).ToArray();
+            Engine.Send(kerb.GetComponent<ColorChanger>(), "OnValidate");
+            Assert.Equal(new[] { primary, secondary, Color.blue }, kerb.GetComponent<ColorChanger>().objectColors);
             Transform pivot = GameObject.Find("Piece 1/Pivot").transform;
             Assert.True(pivot.GetComponent<BoxCollider>().isTrigger && pivot.GetComponent<Checkpoint>());
             Assert.Equal(new Vector3(26f, 1f, 1f), pivot.localScale);
@@ -279,7 +324,8 @@ namespace Tests
                 Assert.True(part.GetComponent<MeshCollider>() && part.GetComponent<MeshRenderer>().sharedMaterial.name == "ColorChangerMat");
                 Assert.Equal(HideFlags.HideInHierarchy, part.hideFlags);
             }
-            Assert.Equal(HideFlags.None, import.transform.hideFlags);
+            // The track tools' hider hides its children outside the launcher scenes.
+            Assert.Equal(HideFlags.HideInHierarchy, import.transform.hideFlags);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 // Stand-in for DOTween (DG.Tweening): DOVirtual, tweens of a bare value passed to a callback each frame.
 namespace DG.Tweening
 {
+    public delegate void TweenCallback();
     public delegate void TweenCallback<in T>(T value);
 
     public static class DOVirtual

@@ -1,4 +1,4 @@
-// Stand-in for DOTween (DG.Tweening): Tween, Tweener, Ease and SetEase; a tween is a plain object advanced each frame by TweenEngine.
+// Stand-in for DOTween (DG.Tweening): Tween, Tweener, Ease, SetEase and OnComplete; a tween is a plain object advanced each frame by TweenEngine.
 using System;
 using UnityEngine;
 
@@ -18,6 +18,7 @@ namespace DG.Tweening
         internal float duration;
         internal float elapsed;
         internal bool isComplete;
+        internal TweenCallback onComplete;
 
         internal Tween()
         {
@@ -31,7 +32,13 @@ namespace DG.Tweening
             elapsed += dt;
             float t = duration > 0f ? Mathf.Clamp01(elapsed / duration) : 1f;
             Apply(t >= 1f ? 1f : EaseCurve.Evaluate(easeType, t));
-            if (t >= 1f) isComplete = true;
+            if (t >= 1f) Finish();
+        }
+
+        private void Finish()
+        {
+            isComplete = true;
+            onComplete?.Invoke();
         }
 
         /// <summary>Jumps to the end value and ends the tween.</summary>
@@ -39,7 +46,7 @@ namespace DG.Tweening
         {
             if (isComplete) return;
             Apply(1f);
-            isComplete = true;
+            Finish();
         }
     }
 
@@ -90,6 +97,16 @@ namespace DG.Tweening
             if (t != null)
             {
                 t.easeType = ease;
+            }
+            return t;
+        }
+
+        // Called once when the tween reaches its end, as DOTween's OnComplete.
+        public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween
+        {
+            if (t != null)
+            {
+                t.onComplete = action;
             }
             return t;
         }
