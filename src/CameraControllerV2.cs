@@ -247,9 +247,8 @@ public class CameraControllerV2 : Photon.Pun.MonoBehaviourPunCallbacks
         Vector3 finalRotation = ReturnOffsetPositionAtVector(target, camLookOffset);
 
         // Rotation
-        Vector3 rotationRef = new Vector3(transform.rotation.x, transform.rotation.y, transform.rotation.z);
-        // rotationRef is made from the quaternion's components, not a facing direction, so this
-        // angle is almost never exactly zero and the turn runs nearly every frame.
+        Vector3 rotationRef = transform.forward;
+        // The turn runs whenever the camera does not face the target exactly.
         float anglesBetweenTransforms = Vector3.Angle((target.position - transform.position).normalized, rotationRef.normalized);
 
 

@@ -752,7 +752,7 @@ public class RacerAnimator : RacerCoreFeature
     {
         // The loop stops once the remaining angle is below this frame's deltaTime in degrees,
         // roughly 0.016 degrees at 60 fps. Control returns to UpdateKart only after that.
-        while (Quaternion.Angle(m_kart.localRotation, transform.rotation) > Time.deltaTime)
+        while (Quaternion.Angle(m_kart.rotation, transform.rotation) > Time.deltaTime)
         {
             m_kart.rotation =
                 Quaternion.Slerp(m_kart.rotation, transform.rotation, KartRotationSpeed * Time.deltaTime);
@@ -862,8 +862,8 @@ public class RacerAnimator : RacerCoreFeature
             }
             else
             {
-                var allTextures = (Texture2D[])Resources.LoadAll("/PlayerTextures");
-                playerTexture = allTextures[Random.Range(0, allTextures.Length - 1)];
+                var allTextures = Resources.LoadAll<Texture2D>("Player Textures");
+                playerTexture = allTextures[Random.Range(0, allTextures.Length)];
                 if (m_debugChannel)
                     m_debugChannel.Raise(this, new[] { $"Received player skin {_hairStyle} could not be found.", $"Selecting random player skin {playerTexture}" });
             }
@@ -886,8 +886,8 @@ public class RacerAnimator : RacerCoreFeature
             }
             else
             {
-                var allMeshes = (Mesh[])Resources.LoadAll("/HairStyles");
-                mesh = allMeshes[Random.Range(0, allMeshes.Length - 1)];
+                var allMeshes = Resources.LoadAll<Mesh>("Hair Models");
+                mesh = allMeshes[Random.Range(0, allMeshes.Length)];
                 if (m_debugChannel)
                     m_debugChannel.Raise(this, new[] { $"Received hair mesh {_hairStyle} could not be found.", $"Selecting random hair mesh {mesh.name} with color {_hairColors}" });
             }

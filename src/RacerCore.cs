@@ -216,9 +216,8 @@ public class RacerCore : MonoBehaviourPunCallbacks, IPunObservable, IHittable
             if (_racer == this || _racer.RaceCompleted)
                 continue;
 
-            // A rival with more checkpoints but fewer laps still counts as ahead. This OR test
-            // does not rank laps before checkpoints.
-            if (_racer.CheckpointsPassed > CheckpointsPassed ||
+            // Laps rank first; checkpoints only count between racers on the same lap.
+            if ((_racer.CheckpointsPassed > CheckpointsPassed && _racer.LapsCompleted == LapsCompleted) ||
                 _racer.LapsCompleted > LapsCompleted)
             {
                 _detectedPlacement += 1;
