@@ -34,9 +34,9 @@ public class BoostVisualDisplay : MonoBehaviour
 	// Use this for initialization
 	void Start()
 	{
-		// Overwrites any Inspector-assigned particle system with the one on this object, which may
-		// be null.
-		m_boostParticles = GetComponent<ParticleSystem>();
+		// Falls back to the particle system on this object when none is assigned in the Inspector.
+		if (!m_boostParticles)
+			m_boostParticles = GetComponent<ParticleSystem>();
 
 		if (m_localPlayer)
 			return;

@@ -154,10 +154,10 @@ public class PostProcessHandler : MonoBehaviour
         {
             stngs.intensity.value = Mathf.MoveTowards(stngs.intensity.value, m_defaultValue, m_rateOfChange * Time.deltaTime);
 
-            if (stngs.intensity.value <= -20f)
+            if (stngs.intensity.value > -20f)
             {
-                if (!m_postProfile.GetSetting<MotionBlur>().enabled.value)
-                    m_postProfile.GetSetting<MotionBlur>().enabled.value = true;
+                if (m_postProfile.GetSetting<MotionBlur>().enabled.value)
+                    m_postProfile.GetSetting<MotionBlur>().enabled.value = false;
             }
 
             yield return null;

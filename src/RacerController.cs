@@ -149,9 +149,9 @@ public class RacerController : RacerCoreFeature
         OnDriftEnd -= EndDrift;
         OnFireStart -= StartFire;
         OnFireEnd -= EndFire;
-        // The forced-move handlers added in OnEnable are not removed here, so every enable adds
-        // one more subscription of each.
         Core.OnRaceCompleted -= DisableKart;
+        Core.Motor.OnForcedMoveStart -= DisableKart;
+        Core.Motor.OnForcedMoveEnd -= EnableKart;
         OnChargeStart -= StartCharge;
         OnChargeEnd -= EndCharge;
 
