@@ -42,9 +42,10 @@ public class ItemEquippedDisplay : MonoBehaviour
 
     void Start()
     {
-        // Replaces the inspector-assigned image with this object's own Image, which is null if
+        // Without an inspector-assigned image, uses this object's own Image, which is null if
         // there isn't one.
-        m_itemImage = GetComponent<Image>();
+        if (!m_itemImage)
+            m_itemImage = GetComponent<Image>();
 
         // Shows the default sprite before any item update arrives.
         UpdateDisplay(null);

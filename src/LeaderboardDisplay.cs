@@ -71,10 +71,17 @@ public class LeaderboardDisplay : MonoBehaviour
 
         // Get all Karts and loop through them to check if we need to create a button for it.
         RacerCore[] t_kartRacers = FindObjectsOfType<RacerCore>();
-        // A count mismatch triggers the scan. Destroyed racers still hold dictionary entries, so
-        // after one leaves, the counts can stay unequal and this scan repeats every frame.
+        // A count mismatch triggers the scan, which first drops the entry and row of every racer
+        // that is gone.
         if (t_kartRacers.Length != m_racerButtons.Count)
         {
+            foreach (RacerCore _racer in new List<RacerCore>(m_racerButtons.Keys))
+            {
+                if (_racer) continue;
+                if (m_racerButtons[_racer]) Destroy(m_racerButtons[_racer].gameObject);
+                m_racerButtons.Remove(_racer);
+            }
+
             foreach (RacerCore _racer in t_kartRacers)
             {
                 // If we don't have a button for this racer, create one.

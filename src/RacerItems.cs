@@ -144,7 +144,7 @@ public class RacerItems : RacerCoreFeature
                 m_currentItemIndex = UnityEngine.Random.Range(0, m_availableItems.Length);
                 m_currentItem = m_availableItems[m_currentItemIndex];
 
-                if (m_debugChannel)
+                if (m_debugChannel && m_currentItem)
                 {
                 m_debugChannel.Raise(this, "Chose " + m_currentItem.name, DebugChannelSO.Severity.Log);
                 }

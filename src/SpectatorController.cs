@@ -250,6 +250,8 @@ public class SpectatorController : MonoBehaviour
                 Cursor.visible = true;
                 Cursor.lockState = CursorLockMode.None;
                 cinemaMode = false;
+                // Follow mode moves the camera itself, so cinema mode's physics drift stops.
+                cinematicRB.isKinematic = true;
                 mainCamera.transform.rotation = lookTarget.rotation;
             }
             else
@@ -348,8 +350,7 @@ public class SpectatorController : MonoBehaviour
                 if (boostTime < 1)
                 {
                     boostTime += Time.deltaTime;
-                    // The clamped value isn't assigned, so boostTime can end slightly above 1.
-                    Mathf.Clamp(boostTime, 0, 1);
+                    boostTime = Mathf.Clamp(boostTime, 0, 1);
                 }
 
                 float boostMod = boostTime * shiftAccelFactor;
@@ -360,8 +361,8 @@ public class SpectatorController : MonoBehaviour
             else
                 baseInput *= defaultFlySpeed * shiftAccelFactor;
 
-            // The clamped result isn't assigned, so maxSpeed doesn't limit baseInput.
-            Vector3.ClampMagnitude(baseInput, maxSpeed);
+            // maxSpeed limits the boosted speed.
+            baseInput = Vector3.ClampMagnitude(baseInput, maxSpeed);
         }
         else
         {
@@ -587,10 +588,9 @@ public class SpectatorController : MonoBehaviour
                         UpdateSpectatorName("Mystery Racer");
                 }
             }
-            else
+            else if (racer.photonView && currentSpectatingPlayerViewID == racer.photonView.ViewID)
             {
-                // Any racer not matching clears the ID, so it keeps a valid value only if the
-                // match comes last in the array.
+                // A racer no longer spectated clears its ID; the spectated one's stays.
                 currentSpectatingPlayerViewID = 0;
             }
         }

@@ -171,6 +171,10 @@ public class TimeDisplayHandler : MonoBehaviour
 		{
 			m_countdownDisplay.OnCountdownEnd += StartTimer;
 		}
+
+		// A player given in the inspector was subscribed in OnEnable; it counts as found, as in TryGetPlayer.
+		if (m_localPlayer)
+			m_initialized = true;
 	}
 
 	// Update is called once per frame
@@ -243,6 +247,8 @@ public class TimeDisplayHandler : MonoBehaviour
 	private void StartTimer()
 	{
 		m_started = true;
+		// The network clock counts from the end of the countdown, not from the scene's start.
+		photonStartTime = PhotonNetworkTime;
 	}
 	#endregion
 

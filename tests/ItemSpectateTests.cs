@@ -50,10 +50,10 @@ namespace Tests
 
         private static bool Visible(ItemBoxScript box) { return box.GetComponent<MeshRenderer>().enabled && box.GetComponent<Collider>().enabled; }
 
-        /// <summary>Rolls the one item given at a box, then fires it.</summary>
-        private void RollAndFire(ItemSO item, ItemBoxScript box)
+        /// <summary>Rolls the one item given (drawn from among any empty entries) at a box, then fires it.</summary>
+        private void RollAndFire(ItemSO item, ItemBoxScript box, params ItemSO[] empty)
         {
-            Make.Set(Me.Items, "m_availableItems", new[] { item });
+            Make.Set(Me.Items, "m_availableItems", empty.Append(item).ToArray());
             Place(box.transform.position);
             Do("wait 3.8");
             Assert.Equal(item, Held);
@@ -73,8 +73,14 @@ namespace Tests
             Do("wait 0.1");
             RacerCore bobRacer = RacerOf(bob);
             Do("wait 6.5");
+            // The lap clock runs from GO, not from the track's load.
+            Assert.StartsWith("Current Lap Time:\n00:00:", HostApp.Find<TMP_Text>("CurrentLapTime").text);
             Image equipped = HostApp.Find<Image>("Item Equipped");
             Transform bar = HostApp.Find<ItemChargeDisplay>("Item Charge Bar").transform;
+            // A widget whose icon is a child Image given in the inspector.
+            GameObject widget = Make.UI("Icon Widget", equipped.transform.parent);
+            Image icon = Make.UI("Icon", widget.transform, typeof(Image)).GetComponent<Image>();
+            Make.Set(widget.AddComponent<ItemEquippedDisplay>(), "m_itemImage", icon);
 
             // A box: the roll cycles through the items on show and fills the bar; the box hides for 10 s, and Bob hears of it.
             ItemBoxScript first = Box(1, -1);
@@ -91,6 +97,7 @@ namespace Tests
             Assert.Equal(1f, bar.localScale.x);
             Assert.Contains(Held, Items.Available);
             Assert.Equal(Held.ItemDisplaySprite, equipped.sprite);
+            Assert.Equal(Held.ItemDisplaySprite, icon.sprite);
             Assert.False(Visible(first));
             Assert.Contains(bob.Received, r => r.Method == "ActivateItemBox" && r.ViewID == first.photonView.ViewID);
 
@@ -153,6 +160,28 @@ namespace Tests
             Do("wait 0.5");
             Assert.True(Spinning(bobRacer));
             Assert.True(Quaternion.Angle(bobRacer.Animator.Kart.localRotation, Quaternion.identity) > 45f);
+
+            // Empty entries in the list are drawn again, also when the draw is logged.
+            Make.Set(Me.Items, "m_debugChannel", HostApp.DebugChannel);
+            Random.InitState(3);
+            RollAndFire(Items.Available[0], Box(13, 1), null, null, null);
+        }
+
+        [Fact]
+        public void J28_HudWithItsRacerGivenShowsLapTimes()
+        {
+            Boot();
+            Do("scene Canyon Loop", "wait 0.1");
+            // The times as a scene holds them with the racer given in the inspector.
+            TimeDisplayHandler times = HostApp.Find<TimeDisplayHandler>("Times");
+            times.gameObject.SetActive(false);
+            Make.Set(times, "m_localPlayer", Me);
+            Object.Instantiate(times.gameObject, times.transform.parent).SetActive(true);
+            Do("wait 6.5");
+            foreach (Checkpoint c in Object.FindObjectsOfType<Checkpoint>()) Me.PassCheckpoint(c);
+            Me.CheckLap();
+            Do("wait 0.1");
+            Assert.StartsWith("Last Lap Time:", HostApp.Find<TMP_Text>("LastLapTime").text);
         }
 
         [Fact]
@@ -169,6 +198,7 @@ namespace Tests
             Transform cam = Camera.main.transform;
             Assert.True(Active("Spectator Canvas") && !Active("Gameplay Canvas"));
             Assert.Equal(("Free Mode", "Bob"), (mode.text, name.text));
+            Assert.Equal(bobRacer.photonView.ViewID, Object.FindObjectOfType<SpectatorController>().currentSpectatingPlayerViewID);
             Assert.True(Vector3.Angle(cam.forward, bobRacer.transform.position - cam.position) < 1f);
 
             // Follow mode trails Bob; the right mouse button takes the camera back into free flight and turns it.
@@ -197,6 +227,11 @@ namespace Tests
             Do("key LeftControl");
             Assert.Equal("Free Mode", mode.text);
             Assert.True(body.isKinematic);
+            // Tab from cinema mode to follow mode leaves physics too.
+            Do("key LeftControl", "hold W", "wait 0.5", "release W", "key Tab");
+            Assert.Equal("Follow Mode", mode.text);
+            Assert.True(body.isKinematic);
+            Do("key Tab");
 
             // A row per racer, moving to its place; a click follows that racer.
             LeaderboardButton[] rows = Object.FindObjectsOfType<LeaderboardButton>();
