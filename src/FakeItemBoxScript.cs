@@ -117,7 +117,7 @@ public class FakeItemBoxScript : MonoBehaviourPunCallbacks, ISpawnable
 
     //Pause before player can hit it
      private IEnumerator DelayActivation() {
-        yield return new WaitForSeconds(0.5f);
+        yield return new WaitForSeconds(m_timeToActivate);
         m_mineActive = true;
     }
 

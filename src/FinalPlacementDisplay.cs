@@ -74,7 +74,11 @@ public class FinalPlacementDisplay : MonoBehaviour
             m_finalPlacementHolder.SetActive(false);
         }
 
-        StartCoroutine(TryGetPlayer());
+        // An assigned player was already subscribed in OnEnable.
+        if (!m_localPlayer)
+        {
+            StartCoroutine(TryGetPlayer());
+        }
     }
 
     /// <summary>

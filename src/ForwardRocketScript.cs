@@ -18,6 +18,7 @@ public class ForwardRocketScript : MonoBehaviourPunCallbacks, ISpawnable {
     [SerializeField] private LayerMask m_trackMask;
 
     private Vector3 m_velocity = Vector3.zero;
+    private bool m_exploded = false;
 
     public RacerCore Owner { get; private set; }
     public bool CanTargetOwner { get; private set; }
@@ -173,6 +174,12 @@ public class ForwardRocketScript : MonoBehaviourPunCallbacks, ISpawnable {
     /// Called when being blown up, locally or by others
     /// </summary>
     public void Boom() {
+        // The destroy waits for the end of the frame, so a second step or hit before it does nothing.
+        if (m_exploded) {
+            return;
+        }
+        m_exploded = true;
+
         //Local explosion
         if (m_explosionPrefab) {
             // The explosion spawns on this client whichever branch follows.

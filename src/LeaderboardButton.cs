@@ -103,8 +103,7 @@ public class LeaderboardButton : MonoBehaviour
 
         // Set our target and subscribe to it's updates for changing placements and completion.
         m_racer = _racer;
-        // These subscriptions are never removed when the button is destroyed, so the racer keeps a
-        // reference to this button's handlers.
+        // OnDestroy removes these subscriptions if the button goes before the racer.
         m_racer.OnPlacementChanged += MoveToPlacement;
         m_racer.OnRaceCompleted += HandleRacerFinish;
 
@@ -227,5 +226,13 @@ public class LeaderboardButton : MonoBehaviour
 
         // Since we have a target, we can stop this grace period.
         StopCoroutine(co_waitToDestroyIfNoTarget);
+    }
+
+    private void OnDestroy()
+    {
+        // Stop the racer calling into this row once it is gone.
+        if (!m_racer) return;
+        m_racer.OnPlacementChanged -= MoveToPlacement;
+        m_racer.OnRaceCompleted -= HandleRacerFinish;
     }
 }
