@@ -224,6 +224,28 @@ namespace Tests
             Assert.Equal(2, Object.FindObjectsOfType<RacerCore>().Length);
         }
 
+        [Fact]
+        public void J27_RemoteRacerPlacesByLapsAndWearsALookThatIsHere()
+        {
+            Peer pat = RaceOnline();
+            RacerCore theirs = Object.FindObjectsOfType<RacerCore>().Single(r => !r.IsLocal);
+            Do("wait 6.5");
+
+            // A rival a lap behind, with more checkpoints in its lap, is still behind.
+            Pass(Mine, Mine.CheckpointsInTrack);
+            Mine.CheckLap();
+            Do("peer rpc pat IncreaseCheckpoint", "peer rpc pat IncreaseCheckpoint", "wait 0.1");
+            Assert.Equal(1, Mine.PositionInRace);
+
+            // A skin and hair style not here give ones that are; the kart still takes its colour.
+            pat.RPC(theirs.photonView, "AssignRacerDefaults", RpcTarget.All, theirs.photonView.ViewID, "Player Textures/Gold Suit", "Hair Models/Bun", "Kart Textures/Plain", Vector3.one, new Vector3(0.2f, 0.4f, 0.6f));
+            Do("wait 0.1");
+            Assert.Contains(theirs.transform.Find("Kart/Kart Body/Player Socket/Player/Body").GetComponent<SkinnedMeshRenderer>().material.mainTexture.name, Host.Racer.PlayerTextures);
+            Assert.Contains(theirs.transform.Find("Kart/Kart Body/Player Socket/Player/Hair").GetComponent<MeshFilter>().sharedMesh.name, Host.Racer.HairModels);
+            SkinnedMeshRenderer kart = theirs.transform.Find("Kart/Kart Body/Kart Mesh").GetComponent<SkinnedMeshRenderer>();
+            Assert.Equal(("Plain", new Color(0.2f, 0.4f, 0.6f)), (kart.materials[0].mainTexture.name, kart.materials[3].color));
+        }
+
         private static void Pass(RacerCore racer, int checkpoints)
         {
             foreach (Checkpoint c in Object.FindObjectsOfType<Checkpoint>().Take(checkpoints)) racer.PassCheckpoint(c);
@@ -261,6 +283,7 @@ namespace Tests
 
             Do("peer rpc pat RacerComplete 2", "wait 0.1");
             Assert.True(theirs.RaceCompleted);
+            Assert.False(Mine.RaceCompleted);
             Assert.Equal(2, Mine.PositionInRace);
 
             for (int lap = 0; lap < 3; lap++)

@@ -1,6 +1,5 @@
 using System.Linq;
 using Host;
-using Photon.Pun;
 using PlayFab;
 using PlayFab.ClientModels;
 using TMPro;
@@ -214,36 +213,6 @@ namespace Tests
             Do("hold D", "wait 0.9", "release D", "wait 2");
             Assert.True(Vector3.Angle(Racer.transform.forward, Vector3.right) < 45f);
             Assert.True(Vector3.Angle(cam.forward, Racer.transform.forward) < 30f);
-        }
-
-        [Fact]
-        public void J27_RemoteRacerPlacesByLapsAndWearsALookThatIsHere()
-        {
-            Boot();
-            Do("scene RKR - Esports Lobby", "wait 0.1", "type Class Code Field abc1234", "click Join Button", "wait 0.3");
-            Peer pat = Peer.Join("pat");
-            Do("wait 0.1");
-            LoadingScreenController.LoadLevelAcrossPhotonRoom("Canyon Loop");
-            Do("wait 0.2", "peer racer pat", "wait 6.5");
-            RacerCore theirs = Object.FindObjectsOfType<RacerCore>().Single(r => !r.IsLocal);
-
-            // A rival a lap behind, with more checkpoints in its lap, is still behind.
-            foreach (Checkpoint checkpoint in Object.FindObjectsOfType<Checkpoint>()) Racer.PassCheckpoint(checkpoint);
-            Racer.CheckLap();
-            Do("peer rpc pat IncreaseCheckpoint", "peer rpc pat IncreaseCheckpoint", "wait 0.1");
-            Assert.Equal(1, Racer.PositionInRace);
-
-            // A skin and hair style not here give ones that are; the kart still takes its colour.
-            pat.RPC(theirs.photonView, "AssignRacerDefaults", RpcTarget.All, theirs.photonView.ViewID, "Player Textures/Gold Suit", "Hair Models/Bun", "Kart Textures/Plain", Vector3.one, new Vector3(0.2f, 0.4f, 0.6f));
-            Do("wait 0.1");
-            Assert.Contains(theirs.transform.Find("Kart/Kart Body/Player Socket/Player/Body").GetComponent<SkinnedMeshRenderer>().material.mainTexture.name, Host.Racer.PlayerTextures);
-            Assert.Contains(theirs.transform.Find("Kart/Kart Body/Player Socket/Player/Hair").GetComponent<MeshFilter>().sharedMesh.name, Host.Racer.HairModels);
-            SkinnedMeshRenderer kart = theirs.transform.Find("Kart/Kart Body/Kart Mesh").GetComponent<SkinnedMeshRenderer>();
-            Assert.Equal(("Plain", new Color(0.2f, 0.4f, 0.6f)), (kart.materials[0].mainTexture.name, kart.materials[3].color));
-
-            // Its finish puts this racer behind it, still racing.
-            Do("peer rpc pat RacerComplete 2", "wait 0.1");
-            Assert.Equal((2, false), (Racer.PositionInRace, Racer.RaceCompleted));
         }
 
         [Fact]

@@ -104,10 +104,7 @@ namespace DG.Tweening
         // Called once when the tween reaches its end, as DOTween's OnComplete.
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween
         {
-            if (t != null)
-            {
-                t.onComplete = action;
-            }
+            t.onComplete = action;
             return t;
         }
     }
