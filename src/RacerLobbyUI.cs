@@ -101,7 +101,7 @@ public class RacerLobbyUI : MonoBehaviour
         if (PhotonNetwork.InRoom)
         {
             //If the game is full, cancel the lobby start count and initiate countdown to start match
-            if (m_gameLauncher.totalPlayers == 8 && !m_fullGame)
+            if (m_gameLauncher.totalPlayers == m_gameLauncher.maxPlayersPerRoom && !m_fullGame)
             {
                 m_cancellingCountdown = true;
                 m_fullGame = true;
@@ -152,7 +152,7 @@ public class RacerLobbyUI : MonoBehaviour
             yield return null;
 
         //While matchmaking is within waiting period, cycle through "..." on the dot dot dot text
-        while (m_gameLauncher.totalPlayers < 8)
+        while (m_gameLauncher.totalPlayers < m_gameLauncher.maxPlayersPerRoom)
         {
             m_waitForPlayersText.SetText("[ Waiting for more players    ]");
             yield return new WaitForSeconds(0.5f);
