@@ -3,8 +3,8 @@ using System.Collections.Generic;
 public static class DictionaryExtensions
 {
     /// <summary>
-    /// Returns false when the key is missing; a null stored value throws, because Equals is called
-    /// on the value passed in.
+    /// Returns false when the key is missing; when the key is present, a null value passed in throws,
+    /// because Equals is called on it.
     /// </summary>
     public static bool ContainsKeyValuePair<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key, TValue value)
     {
