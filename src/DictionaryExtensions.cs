@@ -8,7 +8,7 @@ public static class DictionaryExtensions
     /// </summary>
     public static bool ContainsKeyValuePair<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key, TValue value)
     {
-        TValue _componentValue;
-        return dictionary.TryGetValue(key, out _componentValue) && value.Equals(_componentValue);
+        TValue _storedValue;
+        return dictionary.TryGetValue(key, out _storedValue) && value.Equals(_storedValue);
     }
 }
