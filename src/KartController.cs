@@ -267,8 +267,8 @@ public class KartController : MonoBehaviourPunCallbacks, IPunObservable
             foreach (ParticleSystem mt in primaryParticles)
             {
 
-                ParticleSystem.MainModule band = mt.main;
-                band.startColor = Color.clear;
+                ParticleSystem.MainModule main = mt.main;
+                main.startColor = Color.clear;
                 mt.Play();
             }
 
@@ -639,8 +639,8 @@ public class KartController : MonoBehaviourPunCallbacks, IPunObservable
 
         foreach (ParticleSystem mt in primaryParticles)
         {
-            ParticleSystem.MainModule band = mt.main;
-            band.startColor = Color.clear;
+            ParticleSystem.MainModule main = mt.main;
+            main.startColor = Color.clear;
             mt.Stop();
         }
 
@@ -696,13 +696,13 @@ public class KartController : MonoBehaviourPunCallbacks, IPunObservable
 
         foreach (ParticleSystem mt in primaryParticles)
         {
-            ParticleSystem.MainModule band = mt.main;
-            band.startColor = c;
+            ParticleSystem.MainModule main = mt.main;
+            main.startColor = c;
         }
         foreach (ParticleSystem mt in secondaryParticles)
         {
-            ParticleSystem.MainModule band = mt.main;
-            band.startColor = c;
+            ParticleSystem.MainModule main = mt.main;
+            main.startColor = c;
         }
     }
 
@@ -714,8 +714,8 @@ public class KartController : MonoBehaviourPunCallbacks, IPunObservable
         mainCamera.GetComponent<CinemachineImpulseSource>().GenerateImpulse();
         foreach (ParticleSystem p in secondaryParticles)
         {
-            ParticleSystem.MainModule band = p.main;
-            band.startColor = c;
+            ParticleSystem.MainModule main = p.main;
+            main.startColor = c;
             p.Play();
         }
     }
