@@ -264,12 +264,12 @@ public class KartController : MonoBehaviourPunCallbacks, IPunObservable
             drifting = true;
             hasLanded = false;
 
-            foreach (ParticleSystem mt in primaryParticles)
+            foreach (ParticleSystem p in primaryParticles)
             {
 
-                ParticleSystem.MainModule main = mt.main;
+                ParticleSystem.MainModule main = p.main;
                 main.startColor = Color.clear;
-                mt.Play();
+                p.Play();
             }
 
             // This finishes any running punch tween first so repeated hops don't stack offsets on
@@ -637,11 +637,11 @@ public class KartController : MonoBehaviourPunCallbacks, IPunObservable
         second = false;
         third = false;
 
-        foreach (ParticleSystem mt in primaryParticles)
+        foreach (ParticleSystem p in primaryParticles)
         {
-            ParticleSystem.MainModule main = mt.main;
+            ParticleSystem.MainModule main = p.main;
             main.startColor = Color.clear;
-            mt.Stop();
+            p.Stop();
         }
 
         kartModel.parent.DOLocalRotate(Vector3.zero, 0.5f * framerateOffset).SetEase(Ease.OutBack);
@@ -694,14 +694,14 @@ public class KartController : MonoBehaviourPunCallbacks, IPunObservable
             PlayFlashParticle(c);
         }
 
-        foreach (ParticleSystem mt in primaryParticles)
+        foreach (ParticleSystem p in primaryParticles)
         {
-            ParticleSystem.MainModule main = mt.main;
+            ParticleSystem.MainModule main = p.main;
             main.startColor = c;
         }
-        foreach (ParticleSystem mt in secondaryParticles)
+        foreach (ParticleSystem p in secondaryParticles)
         {
-            ParticleSystem.MainModule main = mt.main;
+            ParticleSystem.MainModule main = p.main;
             main.startColor = c;
         }
     }
