@@ -82,7 +82,7 @@ public struct InputState
     }
 
     /// <summary>
-    /// Never started from the shown code. On a struct, a started coroutine would only change its
+    /// Nothing starts this coroutine. On a struct, a started coroutine would only change its
     /// own copy of m_heldFor.
     /// </summary>
     IEnumerator DelayResetHeldTime()
