@@ -125,12 +125,12 @@ public class PostProcessHandler : MonoBehaviour
     /// </summary>
     private System.Collections.IEnumerator ShiftBlurToBoost()
     {
-        LensDistortion stngs = m_postProfile.GetSetting<LensDistortion>();
-        float curValue = stngs.intensity.value;
+        LensDistortion lensDistortion = m_postProfile.GetSetting<LensDistortion>();
+        float curValue = lensDistortion.intensity.value;
 
-        while (stngs.intensity.value != m_boostValue)
+        while (lensDistortion.intensity.value != m_boostValue)
         {
-            curValue = stngs.intensity.value = Mathf.MoveTowards(curValue, m_boostValue, m_rateOfChange * Time.deltaTime);
+            curValue = lensDistortion.intensity.value = Mathf.MoveTowards(curValue, m_boostValue, m_rateOfChange * Time.deltaTime);
 
             // Motion blur is switched on once distortion reaches -20 or lower. It is never
             // switched off here.
@@ -148,13 +148,13 @@ public class PostProcessHandler : MonoBehaviour
 
     private System.Collections.IEnumerator ShiftBlurToDefault()
     {
-        LensDistortion stngs = m_postProfile.GetSetting<LensDistortion>();
+        LensDistortion lensDistortion = m_postProfile.GetSetting<LensDistortion>();
 
-        while (stngs.intensity.value != m_defaultValue)
+        while (lensDistortion.intensity.value != m_defaultValue)
         {
-            stngs.intensity.value = Mathf.MoveTowards(stngs.intensity.value, m_defaultValue, m_rateOfChange * Time.deltaTime);
+            lensDistortion.intensity.value = Mathf.MoveTowards(lensDistortion.intensity.value, m_defaultValue, m_rateOfChange * Time.deltaTime);
 
-            if (stngs.intensity.value > -20f)
+            if (lensDistortion.intensity.value > -20f)
             {
                 if (m_postProfile.GetSetting<MotionBlur>().enabled.value)
                     m_postProfile.GetSetting<MotionBlur>().enabled.value = false;
