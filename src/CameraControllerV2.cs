@@ -244,7 +244,7 @@ public class CameraControllerV2 : Photon.Pun.MonoBehaviourPunCallbacks
     {
         // The look point sits camLookOffset ahead in the target's own axes, by default 5 units in
         // front.
-        Vector3 finalRotation = ReturnOffsetPositionAtVector(target, camLookOffset);
+        Vector3 lookPoint = ReturnOffsetPositionAtVector(target, camLookOffset);
 
         // Rotation
         Vector3 rotationRef = transform.forward;
@@ -259,10 +259,10 @@ public class CameraControllerV2 : Photon.Pun.MonoBehaviourPunCallbacks
                 Quaternion oldR = transform.rotation;
                 // Time.unscaledDeltaTime keeps the camera turning while timeScale is 0, such as
                 // while paused.
-                transform.rotation = Quaternion.Slerp(transform.rotation, Quaternion.LookRotation(finalRotation - transform.position, target.up), m_camPivotSpeed * Time.unscaledDeltaTime);
+                transform.rotation = Quaternion.Slerp(transform.rotation, Quaternion.LookRotation(lookPoint - transform.position, target.up), m_camPivotSpeed * Time.unscaledDeltaTime);
                 return;
             }
-            transform.LookAt(finalRotation, currentRacer.transform.up);
+            transform.LookAt(lookPoint, currentRacer.transform.up);
         }
     }
     #endregion
