@@ -38,7 +38,7 @@ public class ItemBoxScript : MonoBehaviourPunCallbacks
             racerCore.Items.RollItem();
 
             //Turn off meshrenderer temporarily 
-            ((Renderer)GetComponent<MeshRenderer>()).enabled = false;
+            GetComponent<MeshRenderer>().enabled = false;
 
             //Turn off collider temporarily
             GetComponent<Collider>().enabled = false;
@@ -59,7 +59,7 @@ public class ItemBoxScript : MonoBehaviourPunCallbacks
     {
         // The box is hidden and cannot be hit for 10 seconds on each client.
         yield return new WaitForSeconds(10f);
-        ((Renderer)GetComponent<MeshRenderer>()).enabled = true;
+        GetComponent<MeshRenderer>().enabled = true;
         GetComponent<Collider>().enabled = true;
 
         if (m_debugChannel) {
@@ -80,7 +80,7 @@ public class ItemBoxScript : MonoBehaviourPunCallbacks
         }
 
         //Turn off meshrenderer temporarily 
-        ((Renderer)GetComponent<MeshRenderer>()).enabled = false;
+        GetComponent<MeshRenderer>().enabled = false;
 
         //Turn off collider temporarily
         GetComponent<Collider>().enabled = false;
