@@ -89,9 +89,9 @@ public class FinalPlacementDisplay : MonoBehaviour
     {
         if (_place == -1 && m_finalPlacementNumber)
         {
-            TimeDisplayHandler temp = FindObjectOfType<TimeDisplayHandler>();
+            TimeDisplayHandler timeDisplay = FindObjectOfType<TimeDisplayHandler>();
 
-            m_finalPlacementNumber.SetText(temp == null ? "Finish!" : $"{Mathf.FloorToInt(temp.RaceTimeElapsed * 100.0f) / 100.0f}" + " s");
+            m_finalPlacementNumber.SetText(timeDisplay == null ? "Finish!" : $"{Mathf.FloorToInt(timeDisplay.RaceTimeElapsed * 100.0f) / 100.0f}" + " s");
             m_youFinishedInText.SetActive(true);
             m_finalPlacementHolder.SetActive(true);
             m_finalPlacementSupertext.gameObject.SetActive(false);
