@@ -113,7 +113,7 @@ public class ForwardRocketScript : MonoBehaviourPunCallbacks, ISpawnable {
         }
 
         // Check for track, to set start alignment
-        Vector3 forward = -transform.right;
+        Vector3 left = -transform.right;
         // Cast from 1 unit up; surfaces more than 45° from the current up are ignored, so walls
         // are not taken as floor. The rocket then sits 1 unit above the hit point.
         if (Physics.Raycast(new Vector3(transform.position.x, transform.position.y + 1, transform.position.z), -transform.up, out RaycastHit track, Mathf.Infinity, m_trackMask) && Vector3.Angle(transform.up, track.normal) < 45f) {
@@ -121,9 +121,9 @@ public class ForwardRocketScript : MonoBehaviourPunCallbacks, ISpawnable {
             transform.position = track.point + transform.up;
         }
 
-        // Forward is rebuilt from the right vector taken before realigning, so the heading is kept
+        // Forward is rebuilt from the left vector taken before realigning, so the heading is kept
         // while up follows slopes.
-        transform.forward = Vector3.Cross(transform.up, forward);
+        transform.forward = Vector3.Cross(transform.up, left);
     }
 
     private void UpdateLifetime() {
