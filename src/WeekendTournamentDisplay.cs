@@ -91,17 +91,17 @@ public class WeekendTournamentDisplay : MonoBehaviour
 			thanksgivingDay = thanksgivingDay.AddHours(hoursToAddToUTC);
 
 			// This is one day before Thanksgiving, at hoursToAddToUTC.
-			DateTime fourDaysBeforeThanksgiving = thanksgivingDay.AddDays(-1);
+			DateTime dayBeforeThanksgiving = thanksgivingDay.AddDays(-1);
 
 			// The window runs from four days before that day through three days after it.
-			if (((fourDaysBeforeThanksgiving.DayOfYear - ClockInfoUTC.DayOfYear) <= 4)
-			&& ((fourDaysBeforeThanksgiving.DayOfYear + 4 - ClockInfoUTC.DayOfYear) > 0))
+			if (((dayBeforeThanksgiving.DayOfYear - ClockInfoUTC.DayOfYear) <= 4)
+			&& ((dayBeforeThanksgiving.DayOfYear + 4 - ClockInfoUTC.DayOfYear) > 0))
 			{
-				eventStartsTime = fourDaysBeforeThanksgiving;
+				eventStartsTime = dayBeforeThanksgiving;
 				tournamentTitle = "Thanksgiving";
 				displayTournamentMode = true;
 
-				if (ClockInfoUTC.DayOfYear >= fourDaysBeforeThanksgiving.DayOfYear)
+				if (ClockInfoUTC.DayOfYear >= dayBeforeThanksgiving.DayOfYear)
 				{
 					if  ((dayOfWeek == DayOfWeek.Wednesday && ClockInfoUTC.Hour >= hoursToAddToUTC)
 							|| (dayOfWeek == DayOfWeek.Thursday
