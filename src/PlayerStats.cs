@@ -99,9 +99,9 @@ public class PlayerStats : MonoBehaviour
         // On error both times stay at zero and the wait is released, so the new times are sent.
         PlayFabClientAPI.GetUserData(request,
             GetPlayerTimes,
-            result =>
+            error =>
             {
-                Debug.Log("[" + typeof(PlayFabClientAPI) + "] Error on request: " + result.ErrorMessage);
+                Debug.Log("[" + typeof(PlayFabClientAPI) + "] Error on request: " + error.ErrorMessage);
                 m_recievedTimes = true;
             }
         );

@@ -26,8 +26,8 @@ public class RecordsDisplay : MonoBehaviour
         GetUserDataRequest TimesRequest = new GetUserDataRequest();
 
         // Failures are only logged, so no rows appear.
-        PlayFabClientAPI.GetUserData(TimesRequest, ReadPlayerTimes, (PlayFabError result) => {
-            Debug.Log("Error on request: " + result.ErrorMessage);
+        PlayFabClientAPI.GetUserData(TimesRequest, ReadPlayerTimes, (PlayFabError error) => {
+            Debug.Log("Error on request: " + error.ErrorMessage);
         });
     }
 
