@@ -158,7 +158,7 @@ public class PlayFabUserAuthenticationController : MonoBehaviour
         // a real login.
         otherUserCheck = true;
 
-        PlayFabClientAPI.LoginWithPlayFab(usernameExistsCheck, setDefaultResult => { print("This should not have worked"); }, OnClientApiCallFailure);
+        PlayFabClientAPI.LoginWithPlayFab(usernameExistsCheck, result => { print("This should not have worked"); }, OnClientApiCallFailure);
     }
 
     /// <summary>
