@@ -578,7 +578,7 @@ public class PlayFabUserAuthenticationController : MonoBehaviour
     }
 
     /// <summary>
-    /// Sends "testUsers" when this player's PlayFab ID appears in the title data's JSON array, else
+    /// Sends "testUser" when this player's PlayFab ID appears in the title data's JSON array, else
     /// "liveUser". If the key is absent, neither event is sent.
     /// </summary>
     private void DetermineIfTestUser()
