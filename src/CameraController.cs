@@ -151,7 +151,7 @@ public class CameraController : Photon.Pun.MonoBehaviourPunCallbacks
         {
             if (enableFollow)
             {
-                Vector3 forwardRotation = kartController.transform.position;
+                Vector3 lookPoint = kartController.transform.position;
                 Vector3 positionPriorFrame = transform.position;
 
                 // This is where the maths for the custom follow cam is used
@@ -175,15 +175,15 @@ public class CameraController : Photon.Pun.MonoBehaviourPunCallbacks
                 Vector3 rotationPriorFrame = new Vector3(transform.rotation.x, transform.rotation.y, transform.rotation.z);
                 // The rotation quaternion's x, y, z are compared here as if they were a direction;
                 // the camera turns toward the kart, at once on a snap.
-                if (Vector3.ClampMagnitude(forwardRotation - transform.position, 1) - Vector3.ClampMagnitude(rotationPriorFrame, 1) != Vector3.zero)
+                if (Vector3.ClampMagnitude(lookPoint - transform.position, 1) - Vector3.ClampMagnitude(rotationPriorFrame, 1) != Vector3.zero)
                 {
                     Debug.Log("Is this running?");
                     if (!snap)
                     {
-                        transform.rotation = Quaternion.Slerp(transform.rotation, Quaternion.LookRotation(forwardRotation - transform.position), camPivotSpeed * Time.unscaledDeltaTime);
+                        transform.rotation = Quaternion.Slerp(transform.rotation, Quaternion.LookRotation(lookPoint - transform.position), camPivotSpeed * Time.unscaledDeltaTime);
                     }
                     else
-                        transform.LookAt(forwardRotation);
+                        transform.LookAt(lookPoint);
                 }
             }
         }
